@@ -1,0 +1,89 @@
+using Newtonsoft.Json;
+using System;
+using System.Net.Http;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using Xamarin.Essentials;
+using Acr.UserDialogs; 
+
+using lanvodor.model;
+
+
+namespace lanvodor
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class NewClient : ContentPage
+    {
+        HttpClient _client = new HttpClient();
+
+        public NewClient()
+        {
+            InitializeComponent();
+
+        }
+ 
+
+        #region ********** Create New Account ******************
+        protected async System.Threading.Tasks.Task CreateNewAccount()
+        {
+            var current = Connectivity.NetworkAccess;
+
+            if (current == NetworkAccess.Internet)
+            {
+                var req_url = "-";
+                try
+                {
+                    if (txtClientName.Text != null && txtClientPhone.Text != null && txtpassword.Text != null)
+                    {
+
+                        if (txtpassword.Text != txtConfirmpassword.Text)
+                        {
+                            await DisplayAlert("Password Error!  ", "Unmatching Passwords. Check and try again", "Ok");
+                            return;
+                        }
+
+
+                        qb(true);
+
+                        req_url = MobileConfig.ApplInk + "auth.aspx?Data=New Client" + string.Format("&login_name={0}&u_pass={1}&u_name={2}&u_phone={3}&u_email={4}&u_address={5}",
+                        Uri.EscapeDataString(txtClientEmail.Text ?? ""), Uri.EscapeDataString(txtpassword.Text ?? ""), Uri.EscapeDataString(txtClientName.Text ?? ""),
+                        Uri.EscapeDataString(txtClientPhone.Text ?? ""), Uri.EscapeDataString(txtClientEmail.Text ?? ""), Uri.EscapeDataString(txtClientAddress.Text ?? ""));
+
+
+                        string dt = await _client.GetStringAsync(req_url);
+
+                        await DisplayAlert("Mobile Obrovel", dt + "", "Ok");
+                        qb(false);
+
+                        return;
+                    }
+
+                    await DisplayAlert("Data Error!  ", "Please enter valid data", "Ok");
+                }
+                catch (Exception e)
+                {
+                    qb(false);
+
+                    await DisplayAlert("Error", "Account Already Exists. Please change email or phone", "Ok");
+                }
+
+            }
+
+        }
+        #endregion
+
+        private async void cmdCreateAccount_Tapped(object sender, EventArgs e)
+        {
+            await CreateNewAccount();
+
+        }
+
+        void qb(bool stat)
+        {
+            App_activity_indicator.IsVisible = stat;
+            App_activity_indicator.IsRunning = stat;
+
+        }
+    }
+}
