@@ -41,7 +41,7 @@ namespace lanvodor
                 // valid JSON only when the amount entry holds a plain number and the phone number
                 // has no quote or backslash.
                 string DATA = "{\"amount\": " + txtAmount.Text + ",\"currency\": \"EUR\",\"externalId\": 25852,\"payer\": {\"partyIdType\": \"MSISDN\",\"partyId\":\"" + txtSourceAccount.Text + "\"},\"payerMessage\": \"Please Approve SMS Bundle Payment\",\"payeeNote\": \"SMS Purchase\"}";
-                string webaddress = "https://sandbox.momodeveloper.mtn.com/collection/v1_0/requesttopay";
+                string webaddress = model.MobileConfig.PaymentLink;
 
                 await DisplayAlert("LanvoDor", DATA, "Ok");
 

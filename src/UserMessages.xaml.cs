@@ -25,6 +25,26 @@ namespace lanvodor
 		}
 
         /// <summary>
+        /// Fills the user picker with the clients, from the same list ClientList shows.
+        /// </summary>
+        protected override async void OnAppearing()
+        {
+            base.OnAppearing();
+            if (Connectivity.NetworkAccess == NetworkAccess.Internet)
+            {
+                try
+                {
+                    var json = await _client.GetStringAsync(MobileConfig.ApplInk + "user_sms_api.aspx?act=ClientList");
+                    txtUserName.ItemsSource = JsonConvert.DeserializeObject<List<user_model>>(json);
+                }
+                catch (Exception ex)
+                {
+                    await DisplayAlert("General Error!  ", ex.Message ?? "", "Ok");
+                }
+            }
+        }
+
+        /// <summary>
         /// Loads the selected user's sent messages. Does nothing when there is no internet access,
         /// so the list keeps whatever it showed before and no alert appears.
         /// </summary>

@@ -10,5 +10,6 @@ namespace lanvodor.model
         public static string AppName = "Sample Shop";
         public static string PhotolInk = "https://www.sampleshop.example/img/category_img/";
         public static string EngineerPhotolInk = "https://www.sampleshop.example/COOPERP/EngineerPhotos/";
+        public static string PaymentLink = "https://sandbox.momodeveloper.mtn.com/collection/v1_0/requesttopay";
     }
 }

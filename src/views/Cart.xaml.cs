@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 using System.Net;
 using System.Net.Http;
 using System.Linq;
-using lanvodor.Libraries;
+using MobileConfig = lanvodor.Libraries.MobileConfig;
 using lanvodor.model;
 using Acr.UserDialogs;
 using Xamarin.Essentials;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Net.Http;
 
 using Acr.UserDialogs;
-using lanvodor.Libraries;
+using MobileConfig = lanvodor.Libraries.MobileConfig;
 using Newtonsoft.Json;
 
 using Xamarin.Forms;

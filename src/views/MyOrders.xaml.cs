@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 
 using lanvodor.model;
-using lanvodor.Libraries;
+using MobileConfig = lanvodor.Libraries.MobileConfig;
 
 using Newtonsoft.Json;
 

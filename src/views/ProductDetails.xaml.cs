@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
-using lanvodor.Libraries;
+using MobileConfig = lanvodor.Libraries.MobileConfig;
 using lanvodor.model;
 using System.Timers;
 using Acr.UserDialogs;

@@ -19,7 +19,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using lanvodor.model;
-using lanvodor.Libraries;
+using MobileConfig = lanvodor.Libraries.MobileConfig;
 #endregion
 /**************************************/
 namespace lanvodor.views

@@ -1,0 +1,16 @@
+// Stand-in for the Xamarin.Forms.PancakeView package (no registry here serves it): a ContentView with
+// rounded corners. Drawing the corners is the phone's part.
+namespace Xamarin.Forms.PancakeView
+{
+    public class PancakeView : ContentView
+    {
+        public static readonly BindableProperty CornerRadiusProperty =
+            BindableProperty.Create(nameof(CornerRadius), typeof(CornerRadius), typeof(PancakeView), default(CornerRadius));
+
+        public CornerRadius CornerRadius
+        {
+            get => (CornerRadius)GetValue(CornerRadiusProperty);
+            set => SetValue(CornerRadiusProperty, value);
+        }
+    }
+}
