@@ -18,6 +18,8 @@ namespace StandInHost;
 public class Phone
 {
     static Phone current;
+    static bool listening;
+    static readonly object Listener = new();
     static readonly PropertyInfo PlatformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
     static readonly FieldInfo ScopeNames = typeof(NameScope).GetField("_names", BindingFlags.Instance | BindingFlags.NonPublic);
 
@@ -58,9 +60,13 @@ public class Phone
             Device.Info = new PhoneScreen();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, SystemResources>();
-            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (_, a) => current.Alert(a));
-            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (_, a) => current.ActionSheet(a));
-            MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (_, a) => current.Prompt(a));
+            if (!listening)
+            {
+                MessagingCenter.Subscribe<Page, AlertArguments>(Listener, Page.AlertSignalName, (_, a) => current.Alert(a));
+                MessagingCenter.Subscribe<Page, ActionSheetArguments>(Listener, Page.ActionSheetSignalName, (_, a) => current.ActionSheet(a));
+                MessagingCenter.Subscribe<Page, PromptArguments>(Listener, Page.PromptSignalName, (_, a) => current.Prompt(a));
+                listening = true;
+            }
             App = new lanvodor.App();
             App.ModalPushed += (_, e) => Switch(Below(e.Modal), e.Modal);
             App.ModalPopped += (_, e) => Switch(e.Modal, Top());
@@ -191,7 +197,7 @@ public class Phone
     {
         var answer = Answer();
         var ok = a.Cancel == null || (answer != null && Same(answer, a.Accept));
-        Console.WriteLine($"[alert] {a.Title}: {a.Message} [{a.Accept}{(a.Cancel == null ? "" : "/" + a.Cancel)}] -> {(ok ? a.Accept : a.Cancel)}");
+        Console.WriteLine($"[alert] {a.Title}: {a.Message} [{string.Join("/", new[] { a.Accept, a.Cancel }.Where(b => b != null))}] -> {(ok ? a.Accept : a.Cancel)}");
         Loop.Invoke(() => a.SetResult(ok));
     }
 
