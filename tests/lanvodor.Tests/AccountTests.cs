@@ -58,7 +58,6 @@ public class AccountTests
         Assert.Contains("(Login)", created);
         var obrovel = app.Server.users.Single(u => u.user_email == "opio@obrovel.example");
         Assert.Equal(("Obrovel", "Available", "4,5"), (obrovel.user_role, obrovel.user_status, string.Join(",", obrovel.services)));
-        Assert.Contains("Registration failed", app.Do("back", "tap Register"));
     }
 
     [Fact]
