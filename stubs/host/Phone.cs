@@ -231,7 +231,7 @@ public class Phone
             if (page is TabbedPage tabs)
                 text.AppendLine("tabs: " + string.Join(" | ", tabs.Children.Select(c => c == tabs.CurrentPage ? "[" + c.Title + "]" : c.Title)));
             if (page.ToolbarItems.Count > 0)
-                text.AppendLine("toolbar: " + string.Join(" | ", page.ToolbarItems.Select(t => t.Text ?? t.IconImageSource?.ToString())));
+                text.AppendLine("toolbar: " + string.Join(" | ", page.ToolbarItems.Select(t => t.Text ?? Source(t.IconImageSource))));
             if (!(page is IPageContainer<Page>))
                 text.AppendLine("== " + page.Title + " (" + page.GetType().Name + ")");
         }
@@ -247,7 +247,10 @@ public class Phone
         var names = new Dictionary<object, string>(ReferenceEqualityComparer.Instance);
         var all = new List<Shown>();
         foreach (var page in Path())
-            all.AddRange(page.ToolbarItems.Select(t => new Shown(t, null, null)));
+        {
+            Register(page, names);
+            all.AddRange(page.ToolbarItems.Select(t => new Shown(t, names.GetValueOrDefault(t), null)));
+        }
         Walk(Path().Last(), names, all, "");
         return all;
     }
@@ -256,9 +259,7 @@ public class Phone
     {
         if (element is VisualElement { IsVisible: false })
             return;
-        if (NameScope.GetNameScope(element) is NameScope scope)
-            foreach (var pair in (Dictionary<string, object>)ScopeNames.GetValue(scope))
-                names.TryAdd(pair.Value, pair.Key);
+        Register(element, names);
         names.TryGetValue(element, out var name);
         all.Add(new Shown(element, name, Describe(element, indent)));
         if (element is View view)
@@ -287,6 +288,13 @@ public class Phone
         }
         foreach (var child in ((IElementController)element).LogicalChildren.ToList())
             Walk(child, names, all, indent);
+    }
+
+    static void Register(Element element, Dictionary<object, string> names)
+    {
+        if (NameScope.GetNameScope(element) is NameScope scope)
+            foreach (var pair in (Dictionary<string, object>)ScopeNames.GetValue(scope))
+                names.TryAdd(pair.Value, pair.Key);
     }
 
     static IEnumerable<ViewCell> Cells(ListView list)
