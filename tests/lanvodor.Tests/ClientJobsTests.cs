@@ -135,4 +135,17 @@ public class ClientJobsTests
         Assert.Contains("You can only indicate Accepted Project as Completed", app.Do("answer Indicate Completed", "tap Update Status"));
         Assert.Equal("Pending", app.Server.jobs.Single(j => j.ID == 1).project_status);
     }
+
+    [Fact]
+    public void JobRules_AmountsThatAreNotNumbersAreRefused()
+    {
+        using var app = new Session(Session.Okello);
+        app.Do("tab JOBS", "item projectsList 2", "answer Add Payment", "tap Add Payments", "type txtAmount abc");
+        var refused = app.Do("tap cmdCreatePayment");
+        Assert.Contains("Error: the amount must be a positive whole number", refused);
+        Assert.Contains("(NewPayment)", refused);
+        Assert.Equal(2, app.Server.payments.Count);
+        Assert.Contains("Error: the cost must be a positive number", app.Do("back", "tap Update Cost", "type txt_cost abc", "tap cmdSubmit"));
+        Assert.Equal(0, app.Server.jobs.Single(j => j.ID == 1).project_cost);
+    }
 }
