@@ -7,8 +7,8 @@ cd "$(dirname "$0")"
 data="${1:-data}"
 port="${LANVODOR_PORT:-5080}"
 mkdir -p "$data"
-dotnet build lanvodor.slnx -nologo -v q >&2
-dotnet stubs/server/bin/Debug/net10.0/server.dll --urls "http://127.0.0.1:$port" --state "$data/state.json" >"$data/server.log" 2>&1 &
+dotnet build lanvodor.slnx -nologo -v q -clp:NoSummary >&2
+dotnet stubs/server/bin/Debug/net10.0/server.dll --urls "http://127.0.0.1:$port" --state "$data/state.json" --Logging:LogLevel:Microsoft.AspNetCore=Warning >"$data/server.log" 2>&1 &
 server=$!
 trap 'kill $server 2>/dev/null' EXIT
 for _ in $(seq 100); do

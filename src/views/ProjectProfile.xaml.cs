@@ -126,7 +126,7 @@ namespace lanvodor.views
                         else
                         {
                             await UpdateProjectStatus("Completed");
-                            await Navigation.PushAsync(new NewRating());
+                            await Navigation.PushModalAsync(new NewRating());
                         }
                     }
                 }
@@ -142,7 +142,7 @@ namespace lanvodor.views
             else if (Preferences.Get("role", "-").ToString() != "Obrovel")
             {
                 await DisplayAlert("Mobile Obrovel", "Rate your obrovel", "OK");
-                await Navigation.PushAsync(new NewRating());
+                await Navigation.PushModalAsync(new NewRating());
             }
             else
             {

@@ -121,7 +121,7 @@ public class ClientJobsTests
         app.Do("item projectsList 1", "answer Indicate Completed");
         Assert.Contains("(NewRating)", app.Do("tap Update Status"));
         Assert.Equal("Completed", app.Server.jobs.Single(j => j.ID == 2).project_status);
-        app.Do("back", "answer Call Obrovel");
+        app.Do("tap CLOSE", "answer Call Obrovel");
         Assert.Contains("[dial] tel:256772000676", app.Do("tap Make Call"));
     }
 
