@@ -75,6 +75,7 @@ public class Phone
                 if (e.PropertyName == nameof(Application.MainPage))
                     Switch(shown, App.MainPage);
             };
+            App.SendStart();
             Switch(null, App.MainPage);
         });
     }
