@@ -71,7 +71,7 @@ namespace DLToolkit.Forms.Controls
                     var view = (View)list.FlowColumnTemplate.CreateContent();
                     view.BindingContext = item;
                     var tap = new TapGestureRecognizer();
-                    tap.Tapped += (sender, e) => list.FlowItemTapped?.Invoke(list, new ItemTappedEventArgs(row, item));
+                    tap.Tapped += (sender, e) => list.FlowItemTapped?.Invoke(list, new ItemTappedEventArgs(row, item, list.flowItems.IndexOf(item)));
                     view.GestureRecognizers.Add(tap);
                     Children.Add(view, column, 0);
                 }

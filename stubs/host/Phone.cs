@@ -3,7 +3,6 @@
 using System.Globalization;
 using System.Net;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using CarouselView.FormsPlugin.Abstractions;
