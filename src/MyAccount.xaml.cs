@@ -26,6 +26,7 @@ namespace lanvodor
 
             txt_profile_userno.Text = Preferences.Get("username", "-").ToString();
             txt_profile_phone.Text = Preferences.Get("phone", "-").ToString();
+            cmdLogoutNow.Text = "Logout";
 
             if (Preferences.Get("role", "-") == "-")
             {

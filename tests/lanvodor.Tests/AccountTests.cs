@@ -91,8 +91,9 @@ public class AccountTests
     [Fact]
     public void J11_LogoutClearsTheSessionAndEndsTheApp()
     {
-        using var app = new Session(Session.Jane);
-        var (code, output) = app.RunHost("tab MY PROFILE", "answer OK", "tap Logout", "show");
+        using var app = new Session();
+        var (code, output) = app.RunHost("tab MY PROFILE", "tap cmdLogoutNow", "type txtusername jane", "type txtpassword jane123", "tap cmdLogin",
+            "answer OK", "tap cmdLogoutNow", "show");
         Assert.Equal(0, code);
         Assert.DoesNotContain("> show", output);
         Assert.Equal(("-", "-"), (app.Preference("role"), app.Preference("username")));
