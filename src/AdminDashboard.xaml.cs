@@ -6,6 +6,7 @@ using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
@@ -81,7 +82,7 @@ namespace lanvodor
                     string _link = "-";
                     try
                     {
-                        _link = MobileConfig.ApplInk + string.Format("DataManager.aspx?data=UpdateLocation&latitude={0}&longitude={1}&engID={2}", lat, log, Preferences.Get("user_no", 0));
+                        _link = MobileConfig.ApplInk + string.Format(CultureInfo.InvariantCulture, "DataManager.aspx?data=UpdateLocation&latitude={0}&longitude={1}&engID={2}", lat, log, Preferences.Get("user_no", 0));
                         await _client.GetStringAsync(_link);
                     }
                     catch (Exception em)

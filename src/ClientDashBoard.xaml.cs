@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -128,11 +129,10 @@ namespace lanvodor
             {
                 var result = await CrossStoreInfo.Current.GetAppInfo();
 
-                // The version numbers are compared as doubles. For example, "1.10" parses to 1.1
-                // and "1.9" to 1.9, so 1.10 counts as older. A null or non-numeric store version
-                // throws, and the empty catch then skips the prompt.
-                var builtversion = double.Parse(CrossStoreInfo.Current.InstalledVersionNumber);
-                var curversion = double.Parse(result?.StoreVersion);
+                // The version numbers are compared part by part, so "1.10" is newer than "1.9". A
+                // null or malformed store version throws, and the empty catch then skips the prompt.
+                var builtversion = new Version(CrossStoreInfo.Current.InstalledVersionNumber);
+                var curversion = new Version(result?.StoreVersion);
 
                 if (builtversion < curversion)
                 {
@@ -273,7 +273,7 @@ namespace lanvodor
                 try
                 {
                     // The user is identified by "user_no", which defaults to 0 when unset.
-                    uri = MobileConfig.ApplInk + string.Format(
+                    uri = MobileConfig.ApplInk + string.Format(CultureInfo.InvariantCulture,
                               "DataManager.aspx?data=UpdateLocation&latitude={0}&longitude={1}&engID={2}",
                               lat, log, Preferences.Get("user_no", 0));
 

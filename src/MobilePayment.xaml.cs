@@ -72,17 +72,17 @@ namespace lanvodor
                         httpWebRequest.Headers.Add("X-Target-Environment", "sandbox");
                         httpWebRequest.Headers.Add("Ocp-Apim-Subscription-Key", "YOUR_SUBSCRIPTION_KEY");
 
-                        using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream(), Encoding.ASCII))
+                        using (var streamWriter = new StreamWriter(await httpWebRequest.GetRequestStreamAsync(), Encoding.ASCII))
                         {
                             streamWriter.Write(DATA);
                         }
 
                         try
                         {
-                            // GetResponse throws WebException for non-success status codes, so
+                            // GetResponseAsync throws WebException for non-success status codes, so
                             // provider error replies reach the inner catch as a message rather
                             // than as a body.
-                            WebResponse webResponse = httpWebRequest.GetResponse();
+                            WebResponse webResponse = await httpWebRequest.GetResponseAsync();
                       
                             using (Stream webStream = webResponse.GetResponseStream() ?? Stream.Null)
                                 using (StreamReader responseReader = new StreamReader(webStream))

@@ -3,6 +3,7 @@ using lanvodor.model;
 using lanvodor.views;
 using Newtonsoft.Json;
 using System;
+using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
@@ -100,11 +101,12 @@ namespace lanvodor
                 string res = "-";
                 try
                 {
-                    string strURI = MobileConfig.ApplInk + $"auth.aspx?Data=ChangePassword&username={Uri.EscapeDataString(Xamarin.Essentials.Preferences.Get("username", "-") ?? "")}&password={Uri.EscapeDataString(curPass ?? "")}&newpassword={Uri.EscapeDataString(newPass ?? "")}";
-                    res = await _client.GetStringAsync(strURI);
+                    string strURI = MobileConfig.ApplInk + $"auth.aspx?Data=ChangePassword&username={Uri.EscapeDataString(Xamarin.Essentials.Preferences.Get("username", "-") ?? "")}";
+                    var response = await _client.PostAsync(strURI, new FormUrlEncodedContent(new Dictionary<string, string> { ["password"] = curPass ?? "", ["newpassword"] = newPass ?? "" }));
+                    res = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
                     if (!res.Contains("Denied"))
                     {
-                        Application.Current.Properties["saved_ps"] = newPass;
+                        await SecureStorage.SetAsync("saved_ps", newPass);
                     }
                     await DisplayAlert(MobileConfig.AppName, res, "OK");
                 }
@@ -157,8 +159,9 @@ namespace lanvodor
                     await DisplayAlert("Mobile Obrovel", JsonResult, "OK");
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    await DisplayAlert("General Error!  ", ex.Message ?? "", "Ok");
                 }
             }
             else

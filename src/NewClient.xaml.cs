@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System;
+using System.Collections.Generic;
 using System.Net.Http;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -46,12 +47,13 @@ namespace lanvodor
 
                         qb(true);
 
-                        req_url = MobileConfig.ApplInk + "auth.aspx?Data=New Client" + string.Format("&login_name={0}&u_pass={1}&u_name={2}&u_phone={3}&u_email={4}&u_address={5}",
-                        Uri.EscapeDataString(txtClientEmail.Text ?? ""), Uri.EscapeDataString(txtpassword.Text ?? ""), Uri.EscapeDataString(txtClientName.Text ?? ""),
+                        req_url = MobileConfig.ApplInk + "auth.aspx?Data=New Client" + string.Format("&login_name={0}&u_name={1}&u_phone={2}&u_email={3}&u_address={4}",
+                        Uri.EscapeDataString(txtClientEmail.Text ?? ""), Uri.EscapeDataString(txtClientName.Text ?? ""),
                         Uri.EscapeDataString(txtClientPhone.Text ?? ""), Uri.EscapeDataString(txtClientEmail.Text ?? ""), Uri.EscapeDataString(txtClientAddress.Text ?? ""));
 
 
-                        string dt = await _client.GetStringAsync(req_url);
+                        var response = await _client.PostAsync(req_url, new FormUrlEncodedContent(new Dictionary<string, string> { ["u_pass"] = txtpassword.Text ?? "" }));
+                        string dt = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
 
                         await DisplayAlert("Mobile Obrovel", dt + "", "Ok");
                         qb(false);

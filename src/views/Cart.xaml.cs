@@ -94,6 +94,7 @@ namespace lanvodor.views
 
                 Preferences.Set("cartItems", CC.ToString());
                 Preferences.Set("carttotal", tAmount.ToString());
+                cmdCheckOut.IsEnabled = true;
 
                 ShipDataUpdate();
             }
@@ -172,6 +173,7 @@ namespace lanvodor.views
                 }
                 catch (Exception qEx)
                 {
+                    UserDialogs.Instance.Alert("Error! " + qEx.Message);
                 }
             }
             else
@@ -344,21 +346,26 @@ namespace lanvodor.views
             {
                 try
                 {
-                    if (curr != "UGX" && curr != "ZAR")
+                    if (curr != "UGX")
                     {
                         await Task.Run(() =>
                         {
                             using (WebClient ExchangeClient = new WebClient())
                             {
-                                String rates = ExchangeClient.DownloadString("https://api.exchangeratesapi.io/latest?base=USD");
+                                String rates = ExchangeClient.DownloadString("https://api.exchangeratesapi.io/latest?base=UGX");
                                 JObject objRates = JObject.Parse(rates);
-                                String zarString = System.Convert.ToString(objRates["rates"]["USD"]);
+                                String zarString = System.Convert.ToString(objRates["rates"][curr]);
 
-                                Preferences.Set("Currency", "UGX");
+                                Preferences.Set("Currency", curr);
                                 Preferences.Set("Rate", double.Parse(zarString));
                             }
 
                         });
+                    }
+                    else
+                    {
+                        Preferences.Set("Currency", "UGX");
+                        Preferences.Set("Rate", 1d);
                     }
                    
                 }
@@ -390,7 +397,7 @@ namespace lanvodor.views
                 ShippingModel curr_type = (ShippingModel)txtDeliveryType.SelectedItem;
 
                 //LOCATE PRICE FROM DATABASE//
-                double ship_cost = ShipList.FindLast(delegate (ShippingModel s) { return s.destination == curr_dest.destination && s.delivery_type == curr_type.delivery_type; }).amount;
+                double ship_cost = ShipList.FindLast(delegate (ShippingModel s) { return s.destination == curr_dest?.destination && s.delivery_type == curr_type?.delivery_type; })?.amount ?? 0;
 
                 lbl_shipping.Text = ship_cost.ToString("0,0");
 

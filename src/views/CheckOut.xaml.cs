@@ -15,6 +15,7 @@ namespace lanvodor.views
     public partial class CheckOut : ContentPage
     {
         HttpClient _client = new HttpClient();
+        bool appeared;
         public CheckOut()
         {
             InitializeComponent();
@@ -26,12 +27,13 @@ namespace lanvodor.views
 
         protected override void OnAppearing()
         {
-            // While a payment is pending, every appearance of this page pushes the confirmation
-            // page again, including on return from it.
-            if (Preferences.Get("PendingPayment", "N") == "Y")
+            // While a payment is pending, the first appearance of this page pushes the
+            // confirmation page; a return from it stays here.
+            if (Preferences.Get("PendingPayment", "N") == "Y" && !appeared)
             {
                 Navigation.PushAsync(new PayConfirmation());
             }
+            appeared = true;
 
             base.OnAppearing();
         }

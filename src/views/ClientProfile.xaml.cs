@@ -77,9 +77,10 @@ namespace lanvodor.views
                 {
                     try
                     {
-                        string api_url = lanvodor.Libraries.MobileConfig.GetWebAddress() + $"mobile_api.aspx?data=PasswordCheck&username={Uri.EscapeDataString(Preferences.Get("username", "-") ?? "")}&pass={Uri.EscapeDataString(CurrPass ?? "")}";
+                        string api_url = lanvodor.Libraries.MobileConfig.GetWebAddress() + $"mobile_api.aspx?data=PasswordCheck&username={Uri.EscapeDataString(Preferences.Get("username", "-") ?? "")}";
 
-                        string response_txt = await _client.GetStringAsync(api_url);
+                        var response = await _client.PostAsync(api_url, new FormUrlEncodedContent(new Dictionary<string, string> { ["pass"] = CurrPass ?? "" }));
+                        string response_txt = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
 
                         if (response_txt == "Denied")
                         {
@@ -90,6 +91,10 @@ namespace lanvodor.views
                         else
                         {
                             string result = await DisplayPromptAsync("Password Change", "Enter a new password...");
+                            if (string.IsNullOrEmpty(result))
+                            {
+                                return;
+                            }
                             await PasswordChange(result);
 
                         }
@@ -119,9 +124,10 @@ namespace lanvodor.views
                 {
                     try
                     {
-                        string api_url = lanvodor.Libraries.MobileConfig.GetWebAddress() + $"mobile_api.aspx?data=PasswordChange&username={Uri.EscapeDataString(Preferences.Get("username", "-") ?? "")}&pass={Uri.EscapeDataString(newPass ?? "")}";
+                        string api_url = lanvodor.Libraries.MobileConfig.GetWebAddress() + $"mobile_api.aspx?data=PasswordChange&username={Uri.EscapeDataString(Preferences.Get("username", "-") ?? "")}";
 
-                        string response_txt = await _client.GetStringAsync(api_url);
+                        var response = await _client.PostAsync(api_url, new FormUrlEncodedContent(new Dictionary<string, string> { ["pass"] = newPass ?? "" }));
+                        string response_txt = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
 
                         UserDialogs.Instance.Toast(response_txt);
 

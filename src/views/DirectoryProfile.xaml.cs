@@ -25,9 +25,8 @@ namespace lanvodor.views
         [Obsolete]
         private async void CmdNewJob_Tapped(object sender, EventArgs e)
         {
-            // Location takes latitude first, so the values are passed in the order the fields are
-            // swapped against.
-            await Map.OpenAsync(new Location(longitude, latitude));
+            // Location takes latitude first.
+            await Map.OpenAsync(new Location(latitude, longitude));
         }
 
         public DirectoryProfile(string p_hone, string e_mail, string names, string number, string photo, string rating)

@@ -32,7 +32,7 @@ namespace lanvodor.views
         }
         /// <summary>
         /// displayMap runs on every appearance, including on return from the profile or job pages,
-        /// so the confirm dialog can show again and another pin is added each time.
+        /// so the confirm dialog can show again; the pin is drawn anew each time.
         /// </summary>
         protected override async void OnAppearing()
         {
@@ -84,20 +84,18 @@ namespace lanvodor.views
             var userAction = await this.DisplayAlert("Warning", "You will loose all saved info on the phone. Proceed with Logout?", "Yes", "No");
             if (userAction == true)
             {
-                string user = Preferences.Get("username", "Guest");
-
+                Preferences.Set("username", "-");
+                Preferences.Set("phone", "-");
+                Preferences.Set("full_names", "-");
+                Preferences.Set("role", "-");
+                await Navigation.PushAsync(new Login("Logout"));
             }
-        
-
-            // Runs whether the user answers Yes or No.
-            await Navigation.PushAsync(new Login("Logout")); 
-             
         }
         protected override bool OnBackButtonPressed()
         {
             Navigation.PopAsync();
 
-            return base.OnBackButtonPressed();
+            return true;
         }
         async void Call_Tapped(object sender, EventArgs e)
         {
@@ -146,6 +144,7 @@ namespace lanvodor.views
                 // lands in the general catch: it shows "no available fundis" and pops the page.
                 // Duplicate IDs are tolerated; only the first match is used.
                 List<EngineersModel> obrovel_data = obrovel_collection.Where(car => car.ID == _engID).ToList();
+                fundimap.Pins.Clear();
 
                 email = obrovel_data.ElementAt(0).user_email;
                 phone = obrovel_data.ElementAt(0).user_phone;

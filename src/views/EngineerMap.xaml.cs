@@ -11,6 +11,7 @@ using Newtonsoft.Json;
 using System.Text;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Maps;
+using System.Globalization;
 
 using Acr.UserDialogs;
 using Plugin.StoreInfo;
@@ -73,6 +74,7 @@ namespace lanvodor.views
                 // catch below shows "no available fundis" and pops the page. A body of "null"
                 // deserializes to null, the list copy throws, and it ends the same way.
                 var members_list = JsonConvert.DeserializeObject<List<EngineersModel>>(JSONdata); //deserialize
+                fundimap.Pins.Clear();
                 List<EngineersModel> member_data = new List<EngineersModel>(members_list);
                 // Only the first entry is used. These fields feed the call, email, profile and job
                 // buttons, so they stay empty or zero until a search succeeds.
@@ -232,7 +234,7 @@ namespace lanvodor.views
                     // If no location has been saved, both coordinates default to 0 and are still
                     // sent.
                     double mylat = Preferences.Get("mylat", 0d); double mylong = Preferences.Get("mylong", 0d);
-                    var logg = MobileConfig.ApplInk + $"datamanager.aspx?Data=EngineerSearch&service=" + _catID.ToString() + "&lg=" + mylat.ToString() + "&lt=" + mylong.ToString();
+                    var logg = MobileConfig.ApplInk + $"datamanager.aspx?Data=EngineerSearch&service=" + _catID.ToString() + "&lg=" + mylat.ToString(CultureInfo.InvariantCulture) + "&lt=" + mylong.ToString(CultureInfo.InvariantCulture);
                     // The response is stored under "members_list" before displayMap runs, because
                     // displayMap reads the list back from Preferences rather than taking it as an
                     // argument. Swapping these two lines would show the previous search's result.
@@ -293,7 +295,7 @@ namespace lanvodor.views
         protected override bool OnBackButtonPressed()
         {
             Navigation.PopAsync();
-            return base.OnBackButtonPressed();
+            return true;
         }
 
         private async void cmdOtherFundis_Clicked(object sender, EventArgs e)

@@ -86,9 +86,14 @@ namespace lanvodor.views
 				try
 				{
 					var RestUrl = Libraries.MobileConfig.GetWebAddress() + string.Format("mobile_api.aspx?data=FullMenu");
+					var json = await _client.GetStringAsync(RestUrl);
 					// The raw response is cached in preferences so that the search handlers can
-					// filter it later without another request.
-					Xamarin.Essentials.Preferences.Set("fullmenu_json", await _client.GetStringAsync(RestUrl));
+					// filter it later without another request, but only when it parses as a product
+					// list: a body that is not JSON throws here, and "null" is skipped.
+					if (JsonConvert.DeserializeObject<List<ProductModel>>(json) != null)
+					{
+						Xamarin.Essentials.Preferences.Set("fullmenu_json", json);
+					}
 				}
 				catch (Exception ex)
 				{

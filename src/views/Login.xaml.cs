@@ -38,7 +38,7 @@ namespace lanvodor.views
         protected override bool OnBackButtonPressed()
         {
             Navigation.PopToRootAsync();
-            return base.OnBackButtonPressed();
+            return true;
         }
         protected override async void OnAppearing()
         {
@@ -74,8 +74,9 @@ namespace lanvodor.views
                 var Url = "-";
                 try
                 {
-                    Url = MobileConfig.ApplInk + $"auth.aspx?Data=Login&username={Uri.EscapeDataString(txtusername.Text ?? "")}&password={Uri.EscapeDataString(txtpassword.Text ?? "")}";
-                    var content = await _client.GetStringAsync(Url);
+                    Url = MobileConfig.ApplInk + $"auth.aspx?Data=Login&username={Uri.EscapeDataString(txtusername.Text ?? "")}";
+                    var response = await _client.PostAsync(Url, new FormUrlEncodedContent(new Dictionary<string, string> { ["password"] = txtpassword.Text ?? "" }));
+                    var content = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
                     if (content != "[]")
                     {
                         List<user_model> nextlist = new List<user_model>(JsonConvert.DeserializeObject<List<user_model>>(content));
@@ -142,7 +143,7 @@ namespace lanvodor.views
             Preferences.Set("full_names", fullnames);
             Preferences.Set("role", role);
             Preferences.Set("user_no", userno);
-            Preferences.Set("saved_ps", txtpassword.Text);
+            SecureStorage.SetAsync("saved_ps", txtpassword.Text);
             Preferences.Set("payment_data", "[]");
             Preferences.Set("rating", rating);
         }

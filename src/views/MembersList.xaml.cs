@@ -3,6 +3,7 @@ using System.Net.Http;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 using lanvodor.model;
 using Xamarin.Essentials;
@@ -45,8 +46,9 @@ namespace lanvodor.views
                 // offline refresh and shows whatever list was cached last.
                 DisplayData();
             }
-            catch (Exception)
+            catch (Exception err)
             {
+                await DisplayAlert("Error!", "Error Occured [" + err.Message + "]", "OK");
             }
         }
 
@@ -60,7 +62,7 @@ namespace lanvodor.views
                     // still sent with those values.
                     double lat = Preferences.Get("mylat", 0.00);
                     double lon = Preferences.Get("mylong", 0.00);
-                    string url = MobileConfig.ApplInk + String.Format("datamanager.aspx?Data=EngineerSearchList&service=" + cat_ID + "&lg="+ lat + "&lt=" + lon+ "");
+                    string url = MobileConfig.ApplInk + String.Format("datamanager.aspx?Data=EngineerSearchList&service=" + cat_ID + "&lg="+ lat.ToString(CultureInfo.InvariantCulture) + "&lt=" + lon.ToString(CultureInfo.InvariantCulture) + "");
                     string res = await _client.GetStringAsync(url);
                     // The raw response is cached under this key so that DisplayData can rebuild
                     // the list from it when offline.

@@ -64,9 +64,9 @@ namespace lanvodor.views
                 lv_menuList.FlowRowBackgroundColor = Color.Transparent;
                 lv_menuList.FlowUseAbsoluteLayoutInternally = true;
                 lv_menuList.FlowColumnExpand = DLToolkit.Forms.Controls.FlowColumnExpand.Proportional;
-            }catch(Exception)
+            }catch(Exception e)
             {
-                UserDialogs.Instance.Toast("Sorry. You have no orders");
+                UserDialogs.Instance.Alert("Error! " + e.Message);
             }
         }
 

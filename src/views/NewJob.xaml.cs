@@ -45,14 +45,14 @@ namespace lanvodor.views
                     try
                     {
                         url2 = MobileConfig.ApplInk + string.Format("DataManager.aspx?" + "data=AddProject&proj_name={0}&proj_details={1}&start_date={2}&end_date={3}&client_id={4}&proj_category={7}&proj_location={5}&eng_ID={6}&Hash={8}",
-                            txt_projectTitle.Text,
-                            txtProjectDetails.Text,
+                            Uri.EscapeDataString(txt_projectTitle.Text ?? ""),
+                            Uri.EscapeDataString(txtProjectDetails.Text ?? ""),
                             txtStart.Date.ToString("MM-dd-yyyy"),
                             txtEndDate.Date.ToString("MM-dd-yyyy"),
                             Preferences.Get("user_no",0),
-                            txtLocation.Text,
+                            Uri.EscapeDataString(txtLocation.Text ?? ""),
                             EngID,
-                            Category,
+                            Uri.EscapeDataString(Category ?? ""),
                              1000
                            );
                         string retMSg = await _client.GetStringAsync(url2);

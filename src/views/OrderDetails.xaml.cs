@@ -44,8 +44,9 @@ namespace lanvodor.views
 
                     string url = Libraries.MobileConfig.GetWebAddress() + string.Format("mobile_api.aspx?data=GetCart&cartNo={0}",Preferences.Get("orderNo","0"));
                     var json = await _client.GetStringAsync(url);
-                    // Caches the raw response under "orderitems_json" for the parse below.
-                    Preferences.Set("orderitems_json", json);
+                    // Caches the raw response under "orderitems_json" and the order number for the
+                    // parse below.
+                    Preferences.Set("orderitems_json" + Preferences.Get("orderNo", "0"), json);
 
                 }
                 catch (Exception ex)
@@ -67,9 +68,9 @@ namespace lanvodor.views
             try
             {
                 // Always reads the cached JSON rather than the response, so after a failed or
-                // offline fetch the last cached cart is still shown. An empty cache parses to "[]"
-                // and gives an empty list with totals of 00.
-                List<CartModel> mlist = new List<CartModel>(JsonConvert.DeserializeObject<List<CartModel>>(Preferences.Get("orderitems_json", "[]")));
+                // offline fetch this order's last cached lines are still shown. An empty cache
+                // parses to "[]" and gives an empty list with totals of 00.
+                List<CartModel> mlist = new List<CartModel>(JsonConvert.DeserializeObject<List<CartModel>>(Preferences.Get("orderitems_json" + Preferences.Get("orderNo", "0"), "[]")));
 
                 lv_menuList.FlowItemsSource = mlist;
 

@@ -27,19 +27,26 @@ namespace lanvodor.views
         {
             if (cmdCheckOut.Text.Contains("Back"))
             {
-                Random random = new Random();
-                string xcart_no = random.Next(10000, 99999).ToString();
-                string url_createcart = MobileConfig.GetWebAddress() + string.Format("mobile_api.aspx?data=CreateCart&cartNo={0}&username={1}", xcart_no, Preferences.Get("username",xcart_no));
-                string response_createcart = await _client.GetStringAsync(url_createcart);
+                try
+                {
+                    Random random = new Random();
+                    string xcart_no = random.Next(10000, 99999).ToString();
+                    string url_createcart = MobileConfig.GetWebAddress() + string.Format("mobile_api.aspx?data=CreateCart&cartNo={0}&username={1}", xcart_no, Preferences.Get("username",xcart_no));
+                    string response_createcart = await _client.GetStringAsync(url_createcart);
 
-                Xamarin.Essentials.Preferences.Set("cartno", response_createcart);
-                Xamarin.Essentials.Preferences.Set("cartItems", "0");                
-                Xamarin.Essentials.Preferences.Set("PendingPayment", "N");
-                Xamarin.Essentials.Preferences.Set("paytotal", "0");
+                    Xamarin.Essentials.Preferences.Set("cartno", response_createcart);
+                    Xamarin.Essentials.Preferences.Set("cartItems", "0");                
+                    Xamarin.Essentials.Preferences.Set("PendingPayment", "N");
+                    Xamarin.Essentials.Preferences.Set("paytotal", "0");
 
-                Acr.UserDialogs.UserDialogs.Instance.Toast("New Cart Created. No: " + response_createcart);
+                    Acr.UserDialogs.UserDialogs.Instance.Toast("New Cart Created. No: " + response_createcart);
 
-                await Navigation.PopToRootAsync();
+                    await Navigation.PopToRootAsync();
+                }
+                catch (Exception ex)
+                {
+                    UserDialogs.Instance.Alert("Error! " + ex.Message);
+                }
             }
             else
             {
@@ -104,24 +111,35 @@ namespace lanvodor.views
 
         private async void cmdCancel_Clicked(object sender, EventArgs e)
         {
-            await CancelOrder();
+            if (!await CancelOrder())
+            {
+                return;
+            }
 
-            Random random = new Random();
-            string xcart_no = random.Next(10000, 99999).ToString();
-            string url_createcart = MobileConfig.GetWebAddress() + string.Format("mobile_api.aspx?data=CreateCart&cartNo={0}&username={1}", xcart_no, Preferences.Get("username", xcart_no));
-            string response_createcart = await _client.GetStringAsync(url_createcart);
+            try
+            {
+                Random random = new Random();
+                string xcart_no = random.Next(10000, 99999).ToString();
+                string url_createcart = MobileConfig.GetWebAddress() + string.Format("mobile_api.aspx?data=CreateCart&cartNo={0}&username={1}", xcart_no, Preferences.Get("username", xcart_no));
+                string response_createcart = await _client.GetStringAsync(url_createcart);
 
-            Xamarin.Essentials.Preferences.Set("cartno", response_createcart);
-            Xamarin.Essentials.Preferences.Set("cartItems", "0");
-            Xamarin.Essentials.Preferences.Set("PendingPayment", "N");
-            Xamarin.Essentials.Preferences.Set("paytotal", "0");
+                Xamarin.Essentials.Preferences.Set("cartno", response_createcart);
+                Xamarin.Essentials.Preferences.Set("cartItems", "0");
+                Xamarin.Essentials.Preferences.Set("PendingPayment", "N");
+                Xamarin.Essentials.Preferences.Set("paytotal", "0");
 
-            Acr.UserDialogs.UserDialogs.Instance.Toast("New Cart Created. No: " + response_createcart);
+                Acr.UserDialogs.UserDialogs.Instance.Toast("New Cart Created. No: " + response_createcart);
 
-            Application.Current.MainPage = new NavigationPage(new ClientMain());
+                Application.Current.MainPage = new NavigationPage(new ClientMain());
+            }
+            catch (Exception ex)
+            {
+                UserDialogs.Instance.Alert("Error! " + ex.Message);
+            }
         }
 
-        protected async Task CancelOrder()
+        /// <summary>Cancels the order in the stored cart; false when the request could not be made.</summary>
+        protected async Task<bool> CancelOrder()
         {
             using (UserDialogs.Instance.Loading("Cancelling Order..."))
             {
@@ -135,6 +153,7 @@ namespace lanvodor.views
                         string response = await _client.GetStringAsync(url);
 
                         UserDialogs.Instance.Alert(response);
+                        return true;
                     }
                     catch (Exception ex)
                     {
@@ -146,6 +165,7 @@ namespace lanvodor.views
                     UserDialogs.Instance.Alert("Sorry! No Internet Connection");
                 }
             }
+            return false;
         }
     }
 }

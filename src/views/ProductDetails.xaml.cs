@@ -157,7 +157,7 @@ namespace lanvodor.views
                 {
                     string addr = MobileConfig.GetWebAddress() + string.Format("mobile_api.aspx?data=ProductImages&prodImg="+Preferences.Get("curProdID","0"));
                     var content = await _client.GetStringAsync(addr);
-                    Preferences.Set("prodimg_json", content);
+                    Preferences.Set("prodimg_json" + Preferences.Get("curProdID", "0"), content);
                     
 
                 }
@@ -172,7 +172,7 @@ namespace lanvodor.views
             }
 
             try {
-                var json_ = JsonConvert.DeserializeObject<List<ProductPhotoModel>>(Preferences.Get("prodimg_json", "[]"));
+                var json_ = JsonConvert.DeserializeObject<List<ProductPhotoModel>>(Preferences.Get("prodimg_json" + Preferences.Get("curProdID", "0"), "[]"));
                 var photos = new List<ProductPhotoModel>(json_);
 
                
@@ -208,7 +208,7 @@ namespace lanvodor.views
                         var content = await _client.GetStringAsync(addr);
                         if (content == null) content = "[]";
 
-                        Preferences.Set("prodcomments_json", content);
+                        Preferences.Set("prodcomments_json" + Preferences.Get("curProdID", "0"), content);
 
                     }
                     catch (Exception e)
@@ -222,7 +222,7 @@ namespace lanvodor.views
                 }
 
 
-                var json_ = JsonConvert.DeserializeObject<List<ProductCommentModel>>(Preferences.Get("prodcomments_json", "[]"));
+                var json_ = JsonConvert.DeserializeObject<List<ProductCommentModel>>(Preferences.Get("prodcomments_json" + Preferences.Get("curProdID", "0"), "[]"));
                 var comments = new List<ProductCommentModel>(json_);
 
                 int comment_count = comments.Count;
@@ -261,7 +261,7 @@ namespace lanvodor.views
             var photos = new List<Stormlion.PhotoBrowser.Photo>();
 
             
-            var json_ = JsonConvert.DeserializeObject<List<ProductPhotoModel>>(Preferences.Get("prodimg_json", "[]"));
+            var json_ = JsonConvert.DeserializeObject<List<ProductPhotoModel>>(Preferences.Get("prodimg_json" + Preferences.Get("curProdID", "0"), "[]"));
             int count_photos = 1;
 
             foreach (var i in json_)

@@ -125,8 +125,10 @@ namespace lanvodor.views
                         }
                         else
                         {
-                            await UpdateProjectStatus("Completed");
-                            await Navigation.PushModalAsync(new NewRating());
+                            if (await UpdateProjectStatus("Completed"))
+                            {
+                                await Navigation.PushModalAsync(new NewRating());
+                            }
                         }
                     }
                 }
@@ -169,7 +171,7 @@ namespace lanvodor.views
             }
         }
 
-        protected async Task UpdateProjectStatus(string Status)
+        protected async Task<bool> UpdateProjectStatus(string Status)
         {
             using (UserDialogs.Instance.Loading("Updating Status to " + Status + "..."))
             {
@@ -184,6 +186,7 @@ namespace lanvodor.views
                         {
                             await Navigation.PopAsync();
                         }
+                        return true;
                     }
                     catch (Exception ex)
                     {
@@ -195,6 +198,7 @@ namespace lanvodor.views
                     await DisplayAlert("General Error!  ", "Network Problem Detected", "Ok");
                 }
             }
+            return false;
         }
     }
 }

@@ -60,6 +60,21 @@ namespace Xamarin.Essentials
         public static void Set(string key, double value) => Write(key, value.ToString(CultureInfo.InvariantCulture));
     }
 
+    /// <summary>
+    /// The phone's key store (Keystore, Keychain): kept in memory here, never in the Preferences file.
+    /// </summary>
+    public static class SecureStorage
+    {
+        static readonly Dictionary<string, string> values = new Dictionary<string, string>();
+
+        public static Task SetAsync(string key, string value)
+        {
+            lock (values)
+                values[key] = value;
+            return Task.CompletedTask;
+        }
+    }
+
     public enum NetworkAccess { Unknown, None, Local, ConstrainedInternet, Internet }
 
     public static class Connectivity

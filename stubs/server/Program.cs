@@ -1,7 +1,9 @@
 // Stand-in for the app's backend (auth.aspx, datamanager.aspx, mobile_api.aspx, user_sms_api.aspx,
 // user_admin.aspx) and for the mobile-money service, which are not part of this project and cannot be
 // had. Written from the app's callers (../../shared/backend.md): every reply is computed from the kept
-// state and the request. Settings: --urls (default http://127.0.0.1:5080), --state (the JSON state file).
+// state and the request. Passwords (password, newpassword, u_pass, pass) are read only from the form body of
+// a POST, never from the URL; every other value from the query. Settings: --urls (default
+// http://127.0.0.1:5080), --state (the JSON state file).
 using System.Globalization;
 using System.Text.Json;
 using StandInServer;
@@ -20,7 +22,7 @@ namespace StandInServer
             var app = builder.Build();
             var path = app.Configuration["state"] ?? "state.json";
             var api = new Api(State.Load(path), path, app.Logger);
-            app.MapGet("/{page}", (string page, HttpRequest request) => api.Handle(page, request));
+            app.MapMethods("/{page}", ["GET", "POST"], (string page, HttpRequest request) => api.Handle(page, request));
             app.MapPost("/collection/v1_0/requesttopay", (HttpRequest request) => Api.RequestToPay(request));
             return app;
         }
@@ -29,6 +31,7 @@ namespace StandInServer
     public class Api
     {
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+        static readonly string[] Secrets = ["password", "newpassword", "u_pass", "pass"];
         readonly State s;
         readonly string path;
         readonly ILogger log;
@@ -48,7 +51,8 @@ namespace StandInServer
 
         public IResult Handle(string page, HttpRequest request)
         {
-            string Q(string key) => request.Query[key].FirstOrDefault();
+            string Q(string key) => !Secrets.Contains(key) ? request.Query[key].FirstOrDefault()
+                : request.HasFormContentType ? request.Form[key].FirstOrDefault() : null;
             var op = (Q("data") ?? Q("act") ?? "").ToLowerInvariant();
             lock (s)
             {

@@ -12,6 +12,7 @@ public class AccountTests
         app.Do("tap My Account", "type txtusername jane@client.example", "type txtpassword jane123");
         Assert.Contains("(ClientDashBoard)", app.Do("tap cmdLogin"));
         Assert.Equal(("Client", "101", "Jane Doe", "jane"), (app.Preference("role"), app.Preference("user_no"), app.Preference("full_names"), app.Preference("username")));
+        Assert.Null(app.Preference("saved_ps"));
     }
 
     [Fact]

@@ -62,13 +62,14 @@ public class ClientJobsTests
     public void J5_ClientBooksAJobAndSeesItInMyJobs()
     {
         using var app = new Session(Session.Jane);
-        app.Do("item lv_services 1", "type txt_projectTitle Leaking pipe", "type txtLocation Ntinda");
+        app.Do("item lv_services 1", "type txt_projectTitle Leaking pipe & tap", "type txtLocation Ntinda");
         var booked = app.Do("tap Submit Job");
         Assert.Contains("[alert] Sample Shop: Job Card No. 4 Created", booked);
         Assert.Contains("(ClientProjects)", booked);
         Assert.Contains("1. JOB:  LEAKING PIPE", booked);
         var job = app.Server.jobs.Single(j => j.ID == 4);
         Assert.Equal((101, 675, "Plumbing", "Pending", 0d), (job.client_id, job.eng_ID, job.project_category, job.project_status, job.project_cost));
+        Assert.Equal("Leaking pipe & tap", job.project_name);
     }
 
     [Fact]

@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace lanvodor.Tests;
@@ -46,8 +48,10 @@ public class ObrovelTests
         Assert.Contains("txt_eng_name: label: OKELLO JAMES/Plot 5 Kampala Road, Kampala/ Distance:3.57 km", found);
         Assert.Contains("pin Okello James, Plot 5 Kampala Road, Kampala at (0.3476, 32.5825)", found);
         Assert.Contains("txt_profile_email: label: okello@obrovel.example", app.Do("tap View Profile"));
-        Assert.Contains("(NewJob)", app.Do("back", "tap Assign Job"));
+        Assert.Single(Regex.Matches(app.Do("back"), "pin Okello James"));
+        Assert.Contains("(NewJob)", app.Do("tap Assign Job"));
         Assert.Contains("PLUMBING FUNDIS", app.Do("back", "tap Other Fundis"));
+        Assert.Contains("(MembersList)", app.Do("open EngineerMap 1 Plumbing", "back"));
     }
 
     [Fact]
@@ -78,5 +82,29 @@ public class ObrovelTests
         Assert.Contains("[mail] to nakato@obrovel.example", app.Do("tap Instant Email"));
         Assert.Contains("Nakato Grace", app.Do("tap View Profile"));
         Assert.Contains("(NewJob)", app.Do("back", "tap Assign Job"));
+        Assert.Contains("(EngineerJobAllocation)", app.Do("back", "answer No", "tap Logout"));
+        Assert.Contains("(MembersList)", app.Do("back"));
+    }
+
+    [Fact]
+    public void Locations_AreSentTheSameUnderACommaDecimalLocale()
+    {
+        var culture = CultureInfo.DefaultThreadCurrentCulture;
+        CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            using (var obrovel = new Session(Session.Okello))
+                Assert.Equal(0.354, obrovel.Server.users.Single(u => u.ID == 675).curr_lat);
+            using var app = new Session(Session.Jane);
+            Assert.Equal(0.354, app.Server.users.Single(u => u.ID == 101).curr_lat);
+            var found = app.Do("open EngineerMap 1 Plumbing");
+            Assert.Contains("pin Okello James", found);
+            Assert.DoesNotContain("more than 30km", found);
+            Assert.Contains("1. Okello James | Plumbing, Electrical | 3,6 KM", app.Do("open MembersList Plumbing 1"));
+        }
+        finally
+        {
+            CultureInfo.DefaultThreadCurrentCulture = culture;
+        }
     }
 }

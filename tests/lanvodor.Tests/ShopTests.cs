@@ -75,6 +75,7 @@ public class ShopTests
         app.Do("tap View Shop", "back", "item lv_fundishop 1", "answer Yes", "tap ADD TO CART", "tap cmdViewCart");
         Assert.Contains("You MUST select a shipping option first", app.Do("tap CHECKOUT"));
         Assert.Contains("AMOUNT PAYABLE:/ UGX 21,000", app.Do("pick txtDestination Kampala", "tap CHECKOUT"));
+        Assert.Contains("lbl_finaltotal: label: 16,000", app.Do("back"));
     }
 
     [Fact]
@@ -98,7 +99,9 @@ public class ShopTests
         using var app = new Session(Session.Jane);
         app.Do("tap View Shop", "back", "item lv_fundishop 3", "answer Yes", "tap ADD TO CART", "tap cmdViewCart", "pick txtDestination Kampala", "tap CHECKOUT", "tap CONFIRM ORDER");
         var order = int.Parse(app.Preference("cartno"));
-        Assert.Contains($"Order {order} cancelled", app.Do("tap CANCEL ORDER"));
+        Assert.Contains("(PayConfirmation)", app.Do("offline", "tap CANCEL ORDER"));
+        Assert.Equal(order.ToString(), app.Preference("cartno"));
+        Assert.Contains($"Order {order} cancelled", app.Do("online", "tap CANCEL ORDER"));
         Assert.Equal("Cancelled", app.Server.carts.Single(c => c.cartNo == order).status);
         Assert.Equal(1, Carts(app));
     }
