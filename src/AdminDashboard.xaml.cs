@@ -82,7 +82,7 @@ namespace lanvodor
                     string _link = "-";
                     try
                     {
-                        _link = MobileConfig.ApplInk + string.Format(CultureInfo.InvariantCulture, "DataManager.aspx?data=UpdateLocation&latitude={0}&longitude={1}&engID={2}", lat, log, Preferences.Get("user_no", 0));
+                        _link = MobileConfig.AppLink + string.Format(CultureInfo.InvariantCulture, "DataManager.aspx?data=UpdateLocation&latitude={0}&longitude={1}&engID={2}", lat, log, Preferences.Get("user_no", 0));
                         await _client.GetStringAsync(_link);
                     }
                     catch (Exception em)
@@ -150,7 +150,7 @@ namespace lanvodor
                 string _link = "-";
                 try
                 {
-                    _link = MobileConfig.ApplInk + string.Format("DataManager.aspx?Data=EngineerDashBoard&engID={0}", Preferences.Get("user_no", 0));
+                    _link = MobileConfig.AppLink + string.Format("DataManager.aspx?Data=EngineerDashBoard&engID={0}", Preferences.Get("user_no", 0));
                     string _resp = await _client.GetStringAsync(_link);
                     // An empty JSON array is treated as a refusal; the cached data is kept and the
                     // screen keeps its old tiles.

@@ -48,7 +48,7 @@ namespace lanvodor
                 {
                     // Falls back to "000" when no push token has been saved yet, so a request is
                     // still sent.
-                    var myUrl = MobileConfig.ApplInk + String.Format("datamanager.aspx?Data=UpdateFirebaseID&FirebaseID=" + Preferences.Get("FirebaseID", "000") + "&EngID=" + Preferences.Get("user_no", 0));
+                    var myUrl = MobileConfig.AppLink + String.Format("datamanager.aspx?Data=UpdateFirebaseID&FirebaseID=" + Preferences.Get("FirebaseID", "000") + "&EngID=" + Preferences.Get("user_no", 0));
 
                     await _client.GetStringAsync(myUrl);
                 }

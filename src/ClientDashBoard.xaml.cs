@@ -160,7 +160,7 @@ namespace lanvodor
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
                 try
                 {
-                    var uri = MobileConfig.ApplInk + string.Format("datamanager.aspx?Data=ServiceCategories");
+                    var uri = MobileConfig.AppLink + string.Format("datamanager.aspx?Data=ServiceCategories");
                     var json = await _client.GetStringAsync(uri);
                     Xamarin.Forms.Application.Current.Properties["CategoriesData"] = json;
                     await Xamarin.Forms.Application.Current.SavePropertiesAsync();
@@ -273,7 +273,7 @@ namespace lanvodor
                 try
                 {
                     // The user is identified by "user_no", which defaults to 0 when unset.
-                    uri = MobileConfig.ApplInk + string.Format(CultureInfo.InvariantCulture,
+                    uri = MobileConfig.AppLink + string.Format(CultureInfo.InvariantCulture,
                               "DataManager.aspx?data=UpdateLocation&latitude={0}&longitude={1}&engID={2}",
                               lat, log, Preferences.Get("user_no", 0));
 

@@ -50,7 +50,7 @@ namespace lanvodor
                 {
                     ld(true);
 
-                    url = MobileConfig.ApplInk + string.Format
+                    url = MobileConfig.AppLink + string.Format
                         ("user_sms_api.aspx?act=ClientList");
 
                     var content = await _client.GetStringAsync(url);

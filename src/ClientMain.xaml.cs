@@ -58,7 +58,7 @@ namespace lanvodor
                     // If nothing is stored, the defaults "000" and 0 are sent as FirebaseID and
                     // EngID. Both values are joined into the query string exactly as stored,
                     // without encoding.
-                    string url = MobileConfig.ApplInk + string.Format("datamanager.aspx?Data=UpdateFirebaseID&FirebaseID=" + Preferences.Get("FirebaseID", "000")
+                    string url = MobileConfig.AppLink + string.Format("datamanager.aspx?Data=UpdateFirebaseID&FirebaseID=" + Preferences.Get("FirebaseID", "000")
                         + "&EngID=" + Preferences.Get("user_no", 0));
                     // The response body is not read. Only success or an exception matters here.
                     var result = await _client.GetStringAsync(url);

@@ -66,12 +66,12 @@ namespace lanvodor
                     // number passed to the constructor as the engineer ID.
                     if (Preferences.Get("role", "-").ToString() == "Client")
                     {
-                         uri = MobileConfig.ApplInk + String.Format("datamanager.aspx?Data=MyProjects&client_id=" + Preferences.Get("user_no", 0).ToString());
+                         uri = MobileConfig.AppLink + String.Format("datamanager.aspx?Data=MyProjects&client_id=" + Preferences.Get("user_no", 0).ToString());
 
                     }
                     else
                     {
-                        uri = MobileConfig.ApplInk + String.Format("datamanager.aspx?Data=EngineerProjects&engineerID=" + ClientNo);
+                        uri = MobileConfig.AppLink + String.Format("datamanager.aspx?Data=EngineerProjects&engineerID=" + ClientNo);
 
                     }
 

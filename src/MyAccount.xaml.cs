@@ -101,7 +101,7 @@ namespace lanvodor
                 string res = "-";
                 try
                 {
-                    string strURI = MobileConfig.ApplInk + $"auth.aspx?Data=ChangePassword&username={Uri.EscapeDataString(Xamarin.Essentials.Preferences.Get("username", "-") ?? "")}";
+                    string strURI = MobileConfig.AppLink + $"auth.aspx?Data=ChangePassword&username={Uri.EscapeDataString(Xamarin.Essentials.Preferences.Get("username", "-") ?? "")}";
                     var response = await _client.PostAsync(strURI, new FormUrlEncodedContent(new Dictionary<string, string> { ["password"] = curPass ?? "", ["newpassword"] = newPass ?? "" }));
                     res = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
                     if (!res.Contains("Denied"))
@@ -123,7 +123,7 @@ namespace lanvodor
             {
                 try
                 {
-                    string strURI = MobileConfig.ApplInk + $"DataManager.aspx?Data=CheckStatus&engID={Preferences.Get("user_no", 0)}";
+                    string strURI = MobileConfig.AppLink + $"DataManager.aspx?Data=CheckStatus&engID={Preferences.Get("user_no", 0)}";
                     string JsonResult = await _client.GetStringAsync(strURI);
                     Preferences.Set("engStatus", JsonResult);
                     txt_profile_status.Text = Preferences.Get("engStatus", "-").ToString();
@@ -154,7 +154,7 @@ namespace lanvodor
             {
                 try
                 {
-                    string strURI = MobileConfig.ApplInk + $"DataManager.aspx?Data=UpdateStatus&engID={Preferences.Get("user_no", 0)}";
+                    string strURI = MobileConfig.AppLink + $"DataManager.aspx?Data=UpdateStatus&engID={Preferences.Get("user_no", 0)}";
                     string JsonResult = await _client.GetStringAsync(strURI);
                     await DisplayAlert("Mobile Obrovel", JsonResult, "OK");
 

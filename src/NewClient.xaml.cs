@@ -47,7 +47,7 @@ namespace lanvodor
 
                         qb(true);
 
-                        req_url = MobileConfig.ApplInk + "auth.aspx?Data=New Client" + string.Format("&login_name={0}&u_name={1}&u_phone={2}&u_email={3}&u_address={4}",
+                        req_url = MobileConfig.AppLink + "auth.aspx?Data=New Client" + string.Format("&login_name={0}&u_name={1}&u_phone={2}&u_email={3}&u_address={4}",
                         Uri.EscapeDataString(txtClientEmail.Text ?? ""), Uri.EscapeDataString(txtClientName.Text ?? ""),
                         Uri.EscapeDataString(txtClientPhone.Text ?? ""), Uri.EscapeDataString(txtClientEmail.Text ?? ""), Uri.EscapeDataString(txtClientAddress.Text ?? ""));
 

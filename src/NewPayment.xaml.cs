@@ -45,7 +45,7 @@ namespace lanvodor
                         // Amount and comments are escaped because they go into the query string; a
                         // null comment is sent as empty. eng_id is 0 when no "user_no" preference
                         // is stored.
-                        uri = lanvodor.model.MobileConfig.ApplInk + string.Format("DataManager.aspx?data=NewPayment&client_id={0}&amount={1}&comments={2}&eng_id={3}", client_id, Uri.EscapeDataString(txtAmount.Text), Uri.EscapeDataString(txtComments.Text ?? ""), Preferences.Get("user_no", 0));
+                        uri = lanvodor.model.MobileConfig.AppLink + string.Format("DataManager.aspx?data=NewPayment&client_id={0}&amount={1}&comments={2}&eng_id={3}", client_id, Uri.EscapeDataString(txtAmount.Text), Uri.EscapeDataString(txtComments.Text ?? ""), Preferences.Get("user_no", 0));
                         var content = await _client.GetStringAsync(uri);
 
                         await DisplayAlert("Mobile Obrovel", content, "Ok");

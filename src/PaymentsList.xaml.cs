@@ -57,11 +57,11 @@ namespace lanvodor
                     // the ObrovelReceipts list.
                     if (Xamarin.Essentials.Preferences.Get("role", "-").ToString() == "Client")
                     {
-                        url = MobileConfig.ApplInk + string.Format("DataManager.aspx?Data=ClientReceipts&client_id={0}", Xamarin.Essentials.Preferences.Get("user_no", 0));
+                        url = MobileConfig.AppLink + string.Format("DataManager.aspx?Data=ClientReceipts&client_id={0}", Xamarin.Essentials.Preferences.Get("user_no", 0));
                     }
                     else
                     {
-                        url = MobileConfig.ApplInk + string.Format("DataManager.aspx?Data=ObrovelReceipts&obrovel_id={0}", Xamarin.Essentials.Preferences.Get("user_no", 0));
+                        url = MobileConfig.AppLink + string.Format("DataManager.aspx?Data=ObrovelReceipts&obrovel_id={0}", Xamarin.Essentials.Preferences.Get("user_no", 0));
                     }
 
                     

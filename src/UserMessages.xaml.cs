@@ -34,7 +34,7 @@ namespace lanvodor
             {
                 try
                 {
-                    var json = await _client.GetStringAsync(MobileConfig.ApplInk + "user_sms_api.aspx?act=ClientList");
+                    var json = await _client.GetStringAsync(MobileConfig.AppLink + "user_sms_api.aspx?act=ClientList");
                     txtUserName.ItemsSource = JsonConvert.DeserializeObject<List<user_model>>(json);
                 }
                 catch (Exception ex)
@@ -62,7 +62,7 @@ namespace lanvodor
                         // lands in the catch and shows an alert.
                         var _appUser = (user_model)txtUserName.SelectedItem;
 
-                    _app_link = MobileConfig.ApplInk +
+                    _app_link = MobileConfig.AppLink +
                                string.Format("user_admin.aspx?act=MyMessages&username={0}", _appUser.username);
 
                     var json = await _client.GetStringAsync(_app_link);

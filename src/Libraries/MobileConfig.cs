@@ -6,24 +6,24 @@ namespace lanvodor.Libraries
     /// </summary>
     class MobileConfig
     {
-        public static string ApplInk = "https://shop.sampleshop.example/mobile/";
+        public static string AppLink = "https://shop.sampleshop.example/mobile/";
         /// <summary>
         /// The doubled trailing slash is part of every photo address built from it.
         /// </summary>
-        public static string PhotolInk = "https://shop.sampleshop.example/assets/images/product//";
-        public static string UserPhotolInk = "https://shop.sampleshop.example/img/user-img/";
-        public static string ServicePhotolInk = "https://www.sampleshop.example/img/category_img/";
+        public static string PhotoLink = "https://shop.sampleshop.example/assets/images/product//";
+        public static string UserPhotoLink = "https://shop.sampleshop.example/img/user-img/";
+        public static string ServicePhotoLink = "https://www.sampleshop.example/img/category_img/";
         public static string AppName = "Sample Academy";
         /// <summary>
-        /// Returns the current static value, so any reassignment of ApplInk is seen here.
+        /// Returns the current static value, so any reassignment of AppLink is seen here.
         /// </summary>
         public static string GetWebAddress()
         {
-            return ApplInk;
+            return AppLink;
         }
         public static string GetPhotoAddress()
         {
-            return PhotolInk;
+            return PhotoLink;
         }
     }
 }

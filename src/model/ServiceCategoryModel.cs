@@ -15,7 +15,7 @@ namespace lanvodor.model
         /// <summary>
         /// Uses the MobileConfig in lanvodor.Libraries, not the one in lanvodor.model.
         /// </summary>
-        public string photoLink { get { return lanvodor.Libraries.MobileConfig.ServicePhotolInk + this.img; } }
+        public string photoLink { get { return lanvodor.Libraries.MobileConfig.ServicePhotoLink + this.img; } }
         public int cardHeight
         {
             get

@@ -49,7 +49,7 @@ namespace lanvodor.views
                         // Dates are sent as month-day-year, so 3 July 2024 becomes 07-03-2024. The
                         // free-text cost and project name are escaped, and null is sent as an
                         // empty value.
-                        _uri_api = MobileConfig.ApplInk + String.Format("DataManager.aspx?data=EditProject&start_date={0}&end_date={1}&ID={2}&proj_cost={3}&client_ID={4}&project_name={5}"
+                        _uri_api = MobileConfig.AppLink + String.Format("DataManager.aspx?data=EditProject&start_date={0}&end_date={1}&ID={2}&proj_cost={3}&client_ID={4}&project_name={5}"
                                    , txtStart.Date.ToString("MM-dd-yyyy"), txtEndDate.Date.ToString("MM-dd-yyyy"), _ID, Uri.EscapeDataString(txt_cost.Text ?? ""), clientID_, Uri.EscapeDataString(ProjectName ?? ""));
                         string output = await _client.GetStringAsync(_uri_api);
                         await DisplayAlert(MobileConfig.AppName, output, "OK");

@@ -62,8 +62,8 @@ namespace lanvodor.views
             txt_profile_userno.Text = number;
             txt_profile_phone.Text = phone;
             txt_profile_email.Text = e_mail;
-            img_profilepic.Source = ImageSource.FromUri(new Uri(MobileConfig.EngineerPhotolInk + img));
-            img_rating.Source = ImageSource.FromUri(new Uri(MobileConfig.PhotolInk + rate + ".png"));
+            img_profilepic.Source = ImageSource.FromUri(new Uri(MobileConfig.EngineerPhotoLink + img));
+            img_rating.Source = ImageSource.FromUri(new Uri(MobileConfig.PhotoLink + rate + ".png"));
         }
 
         private async void Button_Clicked(object sender, EventArgs e)

@@ -74,7 +74,7 @@ namespace lanvodor.views
                 var Url = "-";
                 try
                 {
-                    Url = MobileConfig.ApplInk + $"auth.aspx?Data=Login&username={Uri.EscapeDataString(txtusername.Text ?? "")}";
+                    Url = MobileConfig.AppLink + $"auth.aspx?Data=Login&username={Uri.EscapeDataString(txtusername.Text ?? "")}";
                     var response = await _client.PostAsync(Url, new FormUrlEncodedContent(new Dictionary<string, string> { ["password"] = txtpassword.Text ?? "" }));
                     var content = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
                     if (content != "[]")
@@ -114,7 +114,7 @@ namespace lanvodor.views
                     var Url = "-";
                     try
                     {
-                        Url = MobileConfig.ApplInk + $"auth.aspx?Data=Reset&username={Uri.EscapeDataString(txtusername.Text ?? "")}";
+                        Url = MobileConfig.AppLink + $"auth.aspx?Data=Reset&username={Uri.EscapeDataString(txtusername.Text ?? "")}";
                         var content = await _client.GetStringAsync(Url);
                         if (content.Contains("Error"))
                         {

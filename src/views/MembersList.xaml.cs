@@ -62,7 +62,7 @@ namespace lanvodor.views
                     // still sent with those values.
                     double lat = Preferences.Get("mylat", 0.00);
                     double lon = Preferences.Get("mylong", 0.00);
-                    string url = MobileConfig.ApplInk + String.Format("datamanager.aspx?Data=EngineerSearchList&service=" + cat_ID + "&lg="+ lat.ToString(CultureInfo.InvariantCulture) + "&lt=" + lon.ToString(CultureInfo.InvariantCulture) + "");
+                    string url = MobileConfig.AppLink + String.Format("datamanager.aspx?Data=EngineerSearchList&service=" + cat_ID + "&lg="+ lat.ToString(CultureInfo.InvariantCulture) + "&lt=" + lon.ToString(CultureInfo.InvariantCulture) + "");
                     string res = await _client.GetStringAsync(url);
                     // The raw response is cached under this key so that DisplayData can rebuild
                     // the list from it when offline.

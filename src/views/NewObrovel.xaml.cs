@@ -51,7 +51,7 @@ namespace lanvodor.views {
                     // Each field is percent-escaped so spaces, '&' or '=' in user input cannot
                     // split or add query parameters; a null Text becomes an empty value rather
                     // than throwing.
-                    uri = model.MobileConfig.ApplInk + string.Format("datamanager.aspx?Data=NewObrovel&obrovel_name={0}&phone={1}&email={2}&qualif={3}&services={4}", Uri.EscapeDataString(txt_fullnames.Text ?? ""), Uri.EscapeDataString(txt_phone_contact.Text ?? ""), Uri.EscapeDataString(txt_email.Text ?? ""), Uri.EscapeDataString(txt_qualification.Text ?? ""), Uri.EscapeDataString(txt_jobsDone.Text ?? ""));
+                    uri = model.MobileConfig.AppLink + string.Format("datamanager.aspx?Data=NewObrovel&obrovel_name={0}&phone={1}&email={2}&qualif={3}&services={4}", Uri.EscapeDataString(txt_fullnames.Text ?? ""), Uri.EscapeDataString(txt_phone_contact.Text ?? ""), Uri.EscapeDataString(txt_email.Text ?? ""), Uri.EscapeDataString(txt_qualification.Text ?? ""), Uri.EscapeDataString(txt_jobsDone.Text ?? ""));
                     var data = await _client.GetStringAsync(uri);
                     // The server's reply is shown as-is whether the sign-up succeeded or not, so
                     // the backend's text is the only error detail the user sees.

@@ -179,7 +179,7 @@ namespace lanvodor.views
                 {
                     try
                     {
-                        string s = MobileConfig.ApplInk + string.Format("DataManager.aspx?data=ProjectStatus&project_status={0}&projID={1}&engID={2}&project_name={3}&client_ID={4}", Status, _ID, engID_, Uri.EscapeDataString(project_names), clientID_);
+                        string s = MobileConfig.AppLink + string.Format("DataManager.aspx?data=ProjectStatus&project_status={0}&projID={1}&engID={2}&project_name={3}&client_ID={4}", Status, _ID, engID_, Uri.EscapeDataString(project_names), clientID_);
                         string x = await _client.GetStringAsync(s);
                         await DisplayAlert(MobileConfig.AppName, x, "OK");
                         if (Status != "Completed")

@@ -65,7 +65,7 @@ namespace lanvodor.views
                 {
                     // The search term is escaped so spaces and ampersands cannot split the query
                     // string; null is sent as an empty term.
-                    string _requestUri = MobileConfig.ApplInk + string.Format("datamanager.aspx?Data=ServiceCategories&txt=" + Uri.EscapeDataString(searchText ?? "") + "");
+                    string _requestUri = MobileConfig.AppLink + string.Format("datamanager.aspx?Data=ServiceCategories&txt=" + Uri.EscapeDataString(searchText ?? "") + "");
                     var result = await _client.GetStringAsync(_requestUri);
                     // The raw response text is cached as-is, so a body that is not a JSON array of
                     // categories is stored anyway and DisplayData then shows nothing until a later

@@ -40,8 +40,8 @@ public class Phone
         Directory.CreateDirectory(dataFolder);
         Environment.SetEnvironmentVariable("LANVODOR_PREFERENCES", System.IO.Path.Combine(dataFolder, "preferences.json"));
         Environment.SetEnvironmentVariable("LANVODOR_LOCATION", location);
-        lanvodor.model.MobileConfig.ApplInk = backend;
-        lanvodor.Libraries.MobileConfig.ApplInk = backend;
+        lanvodor.model.MobileConfig.AppLink = backend;
+        lanvodor.Libraries.MobileConfig.AppLink = backend;
         lanvodor.model.MobileConfig.PaymentLink = backend + "collection/v1_0/requesttopay";
         var refuser = new WebProxy(backend) { BypassProxyOnLocal = true };
         HttpClient.DefaultProxy = refuser;
