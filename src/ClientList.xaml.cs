@@ -48,14 +48,14 @@ namespace lanvodor
                 string url = "-";
                 try
                 {
-                    ld(true);
+                    ActivityDisplay(true);
 
                     url = MobileConfig.AppLink + string.Format
                         ("user_sms_api.aspx?act=ClientList");
 
                     var content = await _client.GetStringAsync(url);
 
-                    ld(false);
+                    ActivityDisplay(false);
                     // The raw response is cached before parsing so RefreshClients reads the same
                     // store online and offline.
                     Application.Current.Properties["admin_client_data"] = content;
@@ -66,7 +66,7 @@ namespace lanvodor
                 }
                 catch (Exception ex)
                 {
-                    ld(false);
+                    ActivityDisplay(false);
                     await DisplayAlert("General Error!  ", ex.Message ?? "", "Ok");
                 }
             }
@@ -102,7 +102,7 @@ namespace lanvodor
         /// <summary>
         /// Toggles visibility and spinning together so the indicator is never shown idle.
         /// </summary>
-        private void ld(bool stat)
+        private void ActivityDisplay(bool stat)
         {
             App_activity_indicator.IsVisible = stat;
             App_activity_indicator.IsRunning = stat;

@@ -45,7 +45,7 @@ namespace lanvodor
                         }
 
 
-                        qb(true);
+                        ActivityDisplay(true);
 
                         req_url = MobileConfig.AppLink + "auth.aspx?Data=New Client" + string.Format("&login_name={0}&u_name={1}&u_phone={2}&u_email={3}&u_address={4}",
                         Uri.EscapeDataString(txtClientEmail.Text ?? ""), Uri.EscapeDataString(txtClientName.Text ?? ""),
@@ -56,7 +56,7 @@ namespace lanvodor
                         string dt = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
 
                         await DisplayAlert("Mobile Obrovel", dt + "", "Ok");
-                        qb(false);
+                        ActivityDisplay(false);
 
                         return;
                     }
@@ -65,7 +65,7 @@ namespace lanvodor
                 }
                 catch (Exception e)
                 {
-                    qb(false);
+                    ActivityDisplay(false);
 
                     await DisplayAlert("Error", "Account Already Exists. Please change email or phone", "Ok");
                 }
@@ -81,7 +81,7 @@ namespace lanvodor
 
         }
 
-        void qb(bool stat)
+        void ActivityDisplay(bool stat)
         {
             App_activity_indicator.IsVisible = stat;
             App_activity_indicator.IsRunning = stat;

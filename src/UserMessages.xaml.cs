@@ -56,7 +56,7 @@ namespace lanvodor
                 var _app_link = "-";
                 try
                 {
-                    rp(true);
+                    ActivityDisplay(true);
                  
                         // Throws when no user is picked (null cast, then null dereference), which
                         // lands in the catch and shows an alert.
@@ -69,7 +69,7 @@ namespace lanvodor
 
                     // The indicator is hidden here and again in the catch, so it stops on both
                     // success and failure.
-                    rp(false);
+                    ActivityDisplay(false);
 
                     // The raw JSON is kept in the application properties so RefreshMessages can
                     // rebuild the list from it without another request.
@@ -79,7 +79,7 @@ namespace lanvodor
                 }
                 catch (Exception ex)
                 {
-                    rp(false);
+                    ActivityDisplay(false);
                     await DisplayAlert("General Error!  ", ex.Message ?? "", "Ok");
                 }
 
@@ -117,7 +117,7 @@ namespace lanvodor
         }
 
 
-        void rp(bool stat)
+        void ActivityDisplay(bool stat)
         {
 
             App_activity_indicator.IsVisible = stat;
