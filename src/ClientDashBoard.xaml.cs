@@ -197,10 +197,10 @@ namespace lanvodor
             // The shop list always comes from the stored "fullmenu_json", defaulting to "[]". When
             // the fetch fails or the device is offline, the last saved menu is shown, and the grid
             // takes its first 10 items.
-            var FullMenu =
+            var products =
                 new List<ProductModel>(
                     JsonConvert.DeserializeObject<List<ProductModel>>(Preferences.Get("fullmenu_json", "[]")));
-            lv_fundishop.FlowItemsSource = FullMenu.Take(10).ToList();
+            lv_fundishop.FlowItemsSource = products.Take(10).ToList();
             lv_fundishop.FlowUseAbsoluteLayoutInternally = true;
             lv_fundishop.FlowColumnCount = 2;
             lv_fundishop.FlowRowBackgroundColor = Color.Transparent;

@@ -82,17 +82,17 @@ namespace lanvodor.views
                 lv_menuList.FlowColumnExpand = FlowColumnExpand.Proportional;
 
                 double tAmount = 0;
-                double CC = 0;
+                double itemCount = 0;
                 foreach (CartModel CartItem in CartList)
                 {
                     tAmount += CartItem.real_total_amount;
-                    ++CC;
+                    ++itemCount;
                 }
 
                 lbl_subtotal.Text = tAmount.ToString("0,0");
                 lbl_finaltotal.Text = (tAmount + 1000d).ToString("0,0");
 
-                Preferences.Set("cartItems", CC.ToString());
+                Preferences.Set("cartItems", itemCount.ToString());
                 Preferences.Set("carttotal", tAmount.ToString());
                 cmdCheckOut.IsEnabled = true;
 
@@ -354,10 +354,10 @@ namespace lanvodor.views
                             {
                                 String rates = ExchangeClient.DownloadString("https://api.exchangeratesapi.io/latest?base=UGX");
                                 JObject objRates = JObject.Parse(rates);
-                                String zarString = System.Convert.ToString(objRates["rates"][curr]);
+                                String rate = System.Convert.ToString(objRates["rates"][curr]);
 
                                 Preferences.Set("Currency", curr);
-                                Preferences.Set("Rate", double.Parse(zarString));
+                                Preferences.Set("Rate", double.Parse(rate));
                             }
 
                         });

@@ -143,7 +143,7 @@ namespace lanvodor.views
                 // Zero matches make ElementAt(0) below throw ArgumentOutOfRangeException, which
                 // lands in the general catch: it shows "no available fundis" and pops the page.
                 // Duplicate IDs are tolerated; only the first match is used.
-                List<EngineersModel> obrovel_data = obrovel_collection.Where(car => car.ID == _engID).ToList();
+                List<EngineersModel> obrovel_data = obrovel_collection.Where(obrovel => obrovel.ID == _engID).ToList();
                 fundimap.Pins.Clear();
 
                 email = obrovel_data.ElementAt(0).user_email;

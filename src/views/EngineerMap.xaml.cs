@@ -234,11 +234,11 @@ namespace lanvodor.views
                     // If no location has been saved, both coordinates default to 0 and are still
                     // sent.
                     double mylat = Preferences.Get("mylat", 0d); double mylong = Preferences.Get("mylong", 0d);
-                    var logg = MobileConfig.AppLink + $"datamanager.aspx?Data=EngineerSearch&service=" + _catID.ToString() + "&lg=" + mylat.ToString(CultureInfo.InvariantCulture) + "&lt=" + mylong.ToString(CultureInfo.InvariantCulture);
+                    var url = MobileConfig.AppLink + $"datamanager.aspx?Data=EngineerSearch&service=" + _catID.ToString() + "&lg=" + mylat.ToString(CultureInfo.InvariantCulture) + "&lt=" + mylong.ToString(CultureInfo.InvariantCulture);
                     // The response is stored under "members_list" before displayMap runs, because
                     // displayMap reads the list back from Preferences rather than taking it as an
                     // argument. Swapping these two lines would show the previous search's result.
-                    Preferences.Set("members_list", await _client.GetStringAsync(logg));
+                    Preferences.Set("members_list", await _client.GetStringAsync(url));
                     await displayMap();
 
                 }

@@ -79,11 +79,11 @@ namespace lanvodor.views
                     var content = await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
                     if (content != "[]")
                     {
-                        List<user_model> nextlist = new List<user_model>(JsonConvert.DeserializeObject<List<user_model>>(content));
+                        List<user_model> users = new List<user_model>(JsonConvert.DeserializeObject<List<user_model>>(content));
 
-                        foreach (var ilist in nextlist)
+                        foreach (var user in users)
                         {
-                            UserSettings(ilist.username, ilist.full_name, ilist.user_phone, ilist.user_role, ilist.ID, ilist.eng_rating);
+                            UserSettings(user.username, user.full_name, user.user_phone, user.user_role, user.ID, user.eng_rating);
                             await Navigation.PopAsync();  
                         }
                     }
@@ -197,7 +197,7 @@ namespace lanvodor.views
 
         private async void cmdPrivacy_Clicked(object sender, EventArgs e)
         {
-            var answer = "Mobile Obrovel is a Free app. This SERVICE is provided at no subscription cost and is intended for use as is." +
+            var policy = "Mobile Obrovel is a Free app. This SERVICE is provided at no subscription cost and is intended for use as is." +
                 "\n\nThis page is used to inform visitors regarding our policies with the collection" +
                 ", use, and disclosure of Personal Information if anyone decided to use our Service." +
                 "\n\nIf you choose to use our Service, then you agree to the collection and use of information in relation to this policy." +
@@ -265,7 +265,7 @@ namespace lanvodor.views
                 "These changes are effective immediately after they are posted on this page." +
 
                 "\n\n\nContact Us\n\n\nIf you have any questions or suggestions about our Privacy Policy, do not hesitate to contact us.";
-            await Navigation.PushAsync(new AboutInfo("Privacy Policy", answer));
+            await Navigation.PushAsync(new AboutInfo("Privacy Policy", policy));
         }
     }
 }

@@ -77,10 +77,10 @@ namespace lanvodor.views
 
         async void lv_menuList_FlowItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var CartItem = (OrderModel)e.Item;
-            if(await UserDialogs.Instance.ConfirmAsync("View Details?", "Order No: " + CartItem.ID.ToString(), "Yes", "Cancel"))
+            var order = (OrderModel)e.Item;
+            if(await UserDialogs.Instance.ConfirmAsync("View Details?", "Order No: " + order.ID.ToString(), "Yes", "Cancel"))
             {
-                Preferences.Set("orderNo", CartItem.ID.ToString());
+                Preferences.Set("orderNo", order.ID.ToString());
                 await Navigation.PushAsync(new OrderDetails());
             }
         }

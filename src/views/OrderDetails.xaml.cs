@@ -87,13 +87,10 @@ namespace lanvodor.views
                 lv_menuList.FlowColumnExpand = DLToolkit.Forms.Controls.FlowColumnExpand.Proportional;
 
                 double TotalAccrued = 0;
-                double counter = 0;
                 foreach (var item in mlist)
                 {
 
                     TotalAccrued = TotalAccrued + item.total_amount;
-
-                    counter = counter + 1;
 
                 }
 

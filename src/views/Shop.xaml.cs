@@ -88,8 +88,8 @@ namespace lanvodor.views
             {
                 try
                 {
-                    var sendServer = MobileConfig.GetWebAddress(); string urlGetUsers = sendServer + string.Format("mobile_api.aspx?data=Featured");
-                    Preferences.Set("featured_json", await _client.GetStringAsync(urlGetUsers));
+                    string url = MobileConfig.GetWebAddress() + string.Format("mobile_api.aspx?data=Featured");
+                    Preferences.Set("featured_json", await _client.GetStringAsync(url));
                 }
                 catch (Exception ex)
                 {
@@ -120,15 +120,15 @@ namespace lanvodor.views
                     // stored item count is shown.
                     if (Preferences.Get("cartno", "0") == "0")
                     {
-                        var ss = NextCartNumber().ToString();
+                        var cartNo = NextCartNumber().ToString();
                         // When no username is stored, the cart number itself is sent as the
                         // username.
-                        var sendServer = MobileConfig.GetWebAddress(); string urlGetUsers = sendServer + string.Format("mobile_api.aspx?data=CreateCart&cartNo={0}&username={1}", ss, Preferences.Get("username", ss));
-                        var ds = await _client.GetStringAsync(urlGetUsers);
+                        string url = MobileConfig.GetWebAddress() + string.Format("mobile_api.aspx?data=CreateCart&cartNo={0}&username={1}", cartNo, Preferences.Get("username", cartNo));
+                        var results = await _client.GetStringAsync(url);
                         // The server's reply is stored as the cart number, so later AddItem calls
                         // send whatever the server returned, not the number generated here.
-                        Preferences.Set("cartno", ds);
-                        UserDialogs.Instance.Toast("New Cart Created. No: " + ds);
+                        Preferences.Set("cartno", results);
+                        UserDialogs.Instance.Toast("New Cart Created. No: " + results);
                     }
                     else
                     {
@@ -172,12 +172,12 @@ namespace lanvodor.views
                     try
                     {
                         // Uses the stored cart number, or "0" if cart creation never succeeded.
-                        var sendServer = MobileConfig.GetWebAddress(); string urlGetUsers = sendServer + string.Format("mobile_api.aspx?data=AddItem&cartNo={0}&itemID={1}", Preferences.Get("cartno", "0"), ItemID);
-                        var ds = await _client.GetStringAsync(urlGetUsers);
+                        string url = MobileConfig.GetWebAddress() + string.Format("mobile_api.aspx?data=AddItem&cartNo={0}&itemID={1}", Preferences.Get("cartno", "0"), ItemID);
+                        var results = await _client.GetStringAsync(url);
                         // The server reply is taken as the new item count and shown the next time
                         // the page appears.
-                        Preferences.Set("cartItems", ds);
-                        UserDialogs.Instance.Toast("Item Added. Cart has " + ds + " Items");
+                        Preferences.Set("cartItems", results);
+                        UserDialogs.Instance.Toast("Item Added. Cart has " + results + " Items");
                     }
                     catch (Exception ex)
                     {
@@ -202,9 +202,9 @@ namespace lanvodor.views
                     {
                         // "-" is sent as the username when the user is not logged in.
                         string uname = Preferences.Get("username", "-");
-                        var sendServer = MobileConfig.GetWebAddress(); string urlGetUsers = sendServer + string.Format("mobile_api.aspx?data=AddWishlist&username={0}&itemID={1}", uname, ItemID);
-                        var ds = await _client.GetStringAsync(urlGetUsers);
-                        UserDialogs.Instance.Toast(ds);
+                        string url = MobileConfig.GetWebAddress() + string.Format("mobile_api.aspx?data=AddWishlist&username={0}&itemID={1}", uname, ItemID);
+                        var results = await _client.GetStringAsync(url);
+                        UserDialogs.Instance.Toast(results);
                     }
                     catch (Exception ex)
                     {
@@ -227,8 +227,8 @@ namespace lanvodor.views
             {
                 try
                 {
-                    var sendServer = MobileConfig.GetWebAddress(); string urlGetUsers = sendServer + string.Format("mobile_api.aspx?data=Latest");
-                    Preferences.Set("latest_json", await _client.GetStringAsync(urlGetUsers));
+                    string url = MobileConfig.GetWebAddress() + string.Format("mobile_api.aspx?data=Latest");
+                    Preferences.Set("latest_json", await _client.GetStringAsync(url));
                     // This hides the loading dialog opened in OnAppearing before the cart and
                     // currency steps have finished.
                     UserDialogs.Instance.HideLoading();
@@ -260,23 +260,23 @@ namespace lanvodor.views
         #region Actions
         async void lv_featuredList_FlowItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var forumOBJ = (ProductModel)e.Item;
+            var product = (ProductModel)e.Item;
             // The details page reads the selected product from these shared preferences, so all
             // four must be set before the push.
-            Preferences.Set("curProdID", forumOBJ.ID.ToString());
-            Preferences.Set("curProdName", forumOBJ.productname);
-            Preferences.Set("curProdPrice", forumOBJ.price_data);
-            Preferences.Set("curProdDesc", forumOBJ.description);
+            Preferences.Set("curProdID", product.ID.ToString());
+            Preferences.Set("curProdName", product.productname);
+            Preferences.Set("curProdPrice", product.price_data);
+            Preferences.Set("curProdDesc", product.description);
             await Navigation.PushAsync(new ProductDetails());
         }
 
         async void lv_menuList_FlowItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var forumOBJ = (ProductModel)e.Item;
-            Preferences.Set("curProdID", forumOBJ.ID.ToString());
-            Preferences.Set("curProdName", forumOBJ.productname);
-            Preferences.Set("curProdPrice", forumOBJ.price_data);
-            Preferences.Set("curProdDesc", forumOBJ.description);
+            var product = (ProductModel)e.Item;
+            Preferences.Set("curProdID", product.ID.ToString());
+            Preferences.Set("curProdName", product.productname);
+            Preferences.Set("curProdPrice", product.price_data);
+            Preferences.Set("curProdDesc", product.description);
             await Navigation.PushAsync(new ProductDetails());
         }
 
