@@ -24,7 +24,7 @@ namespace lanvodor
             InitializeComponent();
 
             // Falls back to "GUEST" when no name has been stored.
-            lbl_header.Text = "WELCOME " + Preferences.Get("full_names", "GUEST").ToString().ToUpper();
+            lbl_header.Text = "WELCOME " + Preferences.Get("full_names", "GUEST").ToUpper();
         }
 
    

@@ -346,7 +346,7 @@ namespace lanvodor
         {
             // A "role" of "-" (the default) means no role has been stored yet. In that case the
             // user is sent to Login instead of opening a job.
-            if (Preferences.Get("role", "-").ToString() == "-")
+            if (Preferences.Get("role", "-") == "-")
             {
                 await Navigation.PushAsync(new Login("Login"));
             }

@@ -61,7 +61,7 @@ namespace lanvodor
                     string url = MobileConfig.AppLink + string.Format("datamanager.aspx?Data=UpdateFirebaseID&FirebaseID=" + Preferences.Get("FirebaseID", "000")
                         + "&EngID=" + Preferences.Get("user_no", 0));
                     // The response body is not read. Only success or an exception matters here.
-                    var result = await _client.GetStringAsync(url);
+                    await _client.GetStringAsync(url);
                 }
                 catch (Exception ex)
                 {
@@ -89,7 +89,7 @@ namespace lanvodor
         {
             // A stored role of "-" means no role has been saved, so the user is sent to the login
             // page instead of the account page.
-            if (Preferences.Get("role", "-").ToString() != "-")
+            if (Preferences.Get("role", "-") != "-")
             {
                 await Navigation.PushAsync(new MyAccount());
             }
@@ -103,7 +103,7 @@ namespace lanvodor
         {
             // This applies only to the Client role. The pop to root is started but not awaited,
             // and the base result still decides whether the back press is consumed.
-            if (Preferences.Get("role", "-").ToString() == "Client") {
+            if (Preferences.Get("role", "-") == "Client") {
                 Navigation.PopToRootAsync();
             }
 

@@ -64,7 +64,7 @@ namespace lanvodor
                     string uri = "-";
                     // Clients are looked up by the stored user_no; every other role uses the
                     // number passed to the constructor as the engineer ID.
-                    if (Preferences.Get("role", "-").ToString() == "Client")
+                    if (Preferences.Get("role", "-") == "Client")
                     {
                          uri = MobileConfig.AppLink + String.Format("datamanager.aspx?Data=MyProjects&client_id=" + Preferences.Get("user_no", 0).ToString());
 
@@ -102,7 +102,7 @@ namespace lanvodor
         {
             // Falls back to "[]" when nothing is cached yet, so a first launch with no network
             // shows an empty list instead of failing.
-            dynamic projectlist = JsonConvert.DeserializeObject<List<ProjectModel>>(Preferences.Get("projects_list", "[]").ToString());
+            var projectlist = JsonConvert.DeserializeObject<List<ProjectModel>>(Preferences.Get("projects_list", "[]"));
 
             projectsList.ItemsSource = new List<ProjectModel>(projectlist);
         }

@@ -13,7 +13,6 @@ using Newtonsoft.Json.Linq;
 using Xamarin.Essentials;
 using System.Windows.Input;
 using DLToolkit.Forms.Controls;
-using lanvodor;
 
 namespace lanvodor
 {
@@ -21,7 +20,7 @@ namespace lanvodor
     public partial class MobilePayment : ContentPage
     {
 
-        private System.Net.Http.HttpClient _client = new System.Net.Http.HttpClient();
+        private HttpClient _client = new HttpClient();
         public MobilePayment()
         {
             InitializeComponent();

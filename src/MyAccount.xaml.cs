@@ -23,10 +23,10 @@ namespace lanvodor
         }
         private void LoadInfo()
         {
-            lbl_header.Text = "WELCOME " + Preferences.Get("full_names", "GUEST").ToString().ToUpper();
+            lbl_header.Text = "WELCOME " + Preferences.Get("full_names", "GUEST").ToUpper();
 
-            txt_profile_userno.Text = Preferences.Get("username", "-").ToString();
-            txt_profile_phone.Text = Preferences.Get("phone", "-").ToString();
+            txt_profile_userno.Text = Preferences.Get("username", "-");
+            txt_profile_phone.Text = Preferences.Get("phone", "-");
             cmdLogoutNow.Text = "Logout";
 
             if (Preferences.Get("role", "-") == "-")
@@ -126,7 +126,7 @@ namespace lanvodor
                     string strURI = MobileConfig.AppLink + $"DataManager.aspx?Data=CheckStatus&engID={Preferences.Get("user_no", 0)}";
                     string JsonResult = await _client.GetStringAsync(strURI);
                     Preferences.Set("engStatus", JsonResult);
-                    txt_profile_status.Text = Preferences.Get("engStatus", "-").ToString();
+                    txt_profile_status.Text = Preferences.Get("engStatus", "-");
 
                 }
                 catch (Exception)

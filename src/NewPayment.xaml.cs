@@ -53,7 +53,7 @@ namespace lanvodor
                         // Any reply text containing "Error" keeps the page open so the entry can
                         // be corrected; any other reply, including an empty one, closes it. The
                         // check is case-sensitive.
-                        if (!content.ToString().Contains("Error"))
+                        if (!content.Contains("Error"))
                         {
                             await Navigation.PopAsync();
 

@@ -55,7 +55,7 @@ namespace lanvodor
                 {
                     // Any role other than "Client", including the "-" default when unset, fetches
                     // the ObrovelReceipts list.
-                    if (Xamarin.Essentials.Preferences.Get("role", "-").ToString() == "Client")
+                    if (Xamarin.Essentials.Preferences.Get("role", "-") == "Client")
                     {
                         url = MobileConfig.AppLink + string.Format("DataManager.aspx?Data=ClientReceipts&client_id={0}", Xamarin.Essentials.Preferences.Get("user_no", 0));
                     }

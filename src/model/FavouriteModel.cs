@@ -15,7 +15,7 @@ namespace lanvodor.model
         /// Counts comma-separated parts, so "a,b" gives 2 and "" gives 1; a null contact_phone
         /// throws. Assigned values are ignored.
         /// </summary>
-        public int no_contacts { get { return contact_phone.Split(',').Length-1+1; } set {; } }
+        public int no_contacts { get { return contact_phone.Split(',').Length; } set {; } }
 
     }
 }

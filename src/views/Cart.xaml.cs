@@ -401,7 +401,7 @@ namespace lanvodor.views
 
                 lbl_shipping.Text = ship_cost.ToString("0,0");
 
-                double final = ship_cost + double.Parse(Preferences.Get("carttotal", "0").ToString());
+                double final = ship_cost + double.Parse(Preferences.Get("carttotal", "0"));
 
                 lbl_finaltotal.Text = (final + 1000d).ToString("0,0");
 

@@ -15,7 +15,7 @@ namespace lanvodor.views
         private async void CmdJobCard_Clicked(object sender, EventArgs e)
         {
             // Only the "Client" role may start a job card; a missing role reads as "-".
-            var role = Preferences.Get("role", "-").ToString();
+            var role = Preferences.Get("role", "-");
             if (role == "Client")
                 await Navigation.PushAsync(new NewJob(p_number, Category));
             else

@@ -38,7 +38,7 @@ namespace lanvodor.views
         {
             // The loading overlay is disposed when the using block ends, so it stays up while the
             // 30 km confirm dialog is waiting for an answer.
-            using (var proccessing = UserDialogs.Instance.Loading("Displaying obrovel info..."))
+            using (UserDialogs.Instance.Loading("Displaying obrovel info..."))
             {                
                 await displayMap();                
 
@@ -60,7 +60,7 @@ namespace lanvodor.views
 
             // The "role" preference gates job creation; a missing key reads as "-", which is
             // treated as a non-client.
-            if (Preferences.Get("role", "-").ToString() == "Client")
+            if (Preferences.Get("role", "-") == "Client")
             {
                 // IDs are passed as strings because NewJob takes string arguments.
                 await Navigation.PushAsync(new NewJob(_engID.ToString(), _catID.ToString()));
@@ -82,7 +82,7 @@ namespace lanvodor.views
         async void Button_Clicked(object sender, EventArgs e)
         {
             var userAction = await this.DisplayAlert("Warning", "You will loose all saved info on the phone. Proceed with Logout?", "Yes", "No");
-            if (userAction == true)
+            if (userAction)
             {
                 Preferences.Set("username", "-");
                 Preferences.Set("phone", "-");
@@ -136,7 +136,7 @@ namespace lanvodor.views
         {
             try
             {
-                string obrovel_list = Preferences.Get("fundis_list", "[]").ToString();
+                string obrovel_list = Preferences.Get("fundis_list", "[]");
                 // Reads the list cached in preferences under "fundis_list"; a missing key yields
                 // "[]", so an empty list and not a parse error.
                 List<EngineersModel> obrovel_collection = new List<EngineersModel>(JsonConvert.DeserializeObject<List<EngineersModel>>(obrovel_list));

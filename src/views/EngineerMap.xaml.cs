@@ -5,8 +5,6 @@ using Xamarin.Forms;
 using System.Threading.Tasks;
 using lanvodor.model;
 using System.Net;
-using System.Threading.Tasks;
-using Xamarin.Forms;
 using Newtonsoft.Json;
 using System.Text;
 using Xamarin.Forms.Xaml;
@@ -69,7 +67,7 @@ namespace lanvodor.views
         {
             try
             {
-                string JSONdata = Preferences.Get("members_list", "[]").ToString();
+                string JSONdata = Preferences.Get("members_list", "[]");
                 // A body of "[]" gives an empty list. ElementAt(0) then throws, and the general
                 // catch below shows "no available fundis" and pops the page. A body of "null"
                 // deserializes to null, the list copy throws, and it ends the same way.
@@ -95,7 +93,7 @@ namespace lanvodor.views
                 if (member_data.ElementAt(0).dist > 30.0)
                 {
                     var answer = await UserDialogs.Instance.ConfirmAsync("The nearest Obrovel is more than 30km away. Do you want to proceed", "Confirmation", "Yes", "Cancel");
-                    if (answer == true)
+                    if (answer)
                     {
                         //show options
                         if (ObrovelLocation != null)
@@ -267,7 +265,7 @@ namespace lanvodor.views
         {
             // Only a stored role of exactly "Client" may create a job. A missing role reads "-"
             // and is refused.
-            if (Preferences.Get("role", "-").ToString() == "Client")
+            if (Preferences.Get("role", "-") == "Client")
             {
                 // The job is tied to the worker shown and to the service type this page was opened
                 // with.
@@ -282,11 +280,10 @@ namespace lanvodor.views
         private async void Button_Clicked(object sender, EventArgs e)
         {
             var answer = await DisplayAlert("Warning", "You will loose all saved info on the phone. Proceed with Logout?", "Yes", "No");
-            if (answer == true)
+            if (answer)
             {
                 //clear all prefs and go to login
                 Application.Current.Properties.Clear();
-                string card = Preferences.Get("username", "Guest");
 
                 await Navigation.PushAsync(new Login("Logout"));
             }

@@ -60,7 +60,7 @@ namespace lanvodor.views
 				// search runs only on the appearance that follows setting it.
 				if (Xamarin.Essentials.Preferences.Get("SearchText", "-") != "-")
 				{
-					string search = Xamarin.Essentials.Preferences.Get("SearchText", "-").ToString().ToLower();
+					string search = Xamarin.Essentials.Preferences.Get("SearchText", "-").ToLower();
 					// The filter runs on the list cached by RefreshLatest above, so it must come
 					// after that await.
 					List<ProductModel> ls_data = new List<ProductModel>(JsonConvert.DeserializeObject<List<ProductModel>>(Xamarin.Essentials.Preferences.Get("fullmenu_json", "[]")));

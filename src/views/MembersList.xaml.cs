@@ -84,7 +84,7 @@ namespace lanvodor.views
         {
             // With nothing cached, "[]" gives an empty list, which triggers the "No Fundis
             // Available" alert below.
-            string jsonResponse = Preferences.Get("fundis_list", "[]").ToString();
+            string jsonResponse = Preferences.Get("fundis_list", "[]");
 
             List<EngineersModel> newData = new List<EngineersModel>(JsonConvert.DeserializeObject<List<EngineersModel>>(jsonResponse));
             membersList.ItemsSource = newData;

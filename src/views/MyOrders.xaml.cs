@@ -30,7 +30,7 @@ namespace lanvodor.views
 
         protected async override void OnAppearing()
         {
-            using (var loading = UserDialogs.Instance.Loading("Loading Orders..."))
+            using (UserDialogs.Instance.Loading("Loading Orders..."))
             {
                 await RefreshCart();
             }

@@ -60,7 +60,7 @@ namespace lanvodor.views
 
                       
                         await DisplayAlert(MobileConfig.AppName, retMSg, "OK");
-                        await Navigation.PushAsync(new ClientProjects(Preferences.Get("username", "-").ToString()));
+                        await Navigation.PushAsync(new ClientProjects(Preferences.Get("username", "-")));
                        
 
                     }
@@ -79,7 +79,7 @@ namespace lanvodor.views
 
         void cmdAllJobs_Clicked(object sender, EventArgs e)
         {
-            Navigation.PushAsync(new ClientProjects(Preferences.Get("username","-").ToString()));
+            Navigation.PushAsync(new ClientProjects(Preferences.Get("username","-")));
         }
     }
 }

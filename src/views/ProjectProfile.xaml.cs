@@ -47,7 +47,7 @@ namespace lanvodor.views
             client_Name = ClientName;
             curStat = project_status;
 
-            if (Preferences.Get("role", "-").ToString() == "Client")
+            if (Preferences.Get("role", "-") == "Client")
             {
                 if (project_status == "Completed")
                 {
@@ -69,7 +69,7 @@ namespace lanvodor.views
 
         private async void CmdCall_Tapped(object sender, EventArgs e)
         {
-            if (Preferences.Get("role", "-").ToString() == "Client")
+            if (Preferences.Get("role", "-") == "Client")
             {
                 string c = await DisplayActionSheet("Call Centre", "Cancel", null, "Call Obrovel", "Call Service Centre");
                 if (c == "Call Obrovel")
@@ -99,7 +99,7 @@ namespace lanvodor.views
         {
             if (curStat != "Completed")
             {
-                if (Preferences.Get("role", "-").ToString() == "Client")
+                if (Preferences.Get("role", "-") == "Client")
                 {
                     string c = await DisplayActionSheet("Job Processing", "Cancel", null, "Approve Project", "Cancel Approval", "Indicate Completed");
                     if (c == "Approve Project")
@@ -132,7 +132,7 @@ namespace lanvodor.views
                         }
                     }
                 }
-                else if (Preferences.Get("role", "-").ToString() == "Obrovel")
+                else if (Preferences.Get("role", "-") == "Obrovel")
                 {
                     string x = await DisplayActionSheet("Job Processing", "Cancel", null, "Add Payment", "View Payments");
                     if (x == "Add Payment")
@@ -141,7 +141,7 @@ namespace lanvodor.views
                     }
                 }
             }
-            else if (Preferences.Get("role", "-").ToString() != "Obrovel")
+            else if (Preferences.Get("role", "-") != "Obrovel")
             {
                 await DisplayAlert("Mobile Obrovel", "Rate your obrovel", "OK");
                 await Navigation.PushModalAsync(new NewRating());
@@ -156,7 +156,7 @@ namespace lanvodor.views
         {
             if (curStat != "Completed" && curStat != "Accepted")
             {
-                if (Preferences.Get("role", "-").ToString() == "Obrovel")
+                if (Preferences.Get("role", "-") == "Obrovel")
                 {
                     await Navigation.PushAsync(new CostUpdate(_ID, sDate, eDate, clientID_, project_names));
                 }

@@ -120,7 +120,7 @@ namespace lanvodor.views
         private async void dashBoardList_FlowItemTapped(object sender, ItemTappedEventArgs e)
         {
             //check if signed in else sign in
-            if (Preferences.Get("role", "-").ToString() == "-")
+            if (Preferences.Get("role", "-") == "-")
             {
                 //goto login page
                 await Navigation.PushAsync(new Login("Login"));

@@ -38,7 +38,6 @@ namespace lanvodor.views
         public Shop()
         {
             InitializeComponent();
-            Random r = new Random();
             Preferences.Set("Currency", "UGX");
         }
         #endregion
@@ -355,7 +354,7 @@ namespace lanvodor.views
                         using (WebClient wc = new WebClient())
                         {
                             var json = wc.DownloadString("https://api.exchangeratesapi.io/latest?base=" + "USD");
-                            dynamic data = JObject.Parse(json);
+                            var data = JObject.Parse(json);
                             // The rate is looked up by the requested code against a USD base. When
                             // the code is "-" there is no such key, and the catch block then falls
                             // back to a rate of 1.0.
