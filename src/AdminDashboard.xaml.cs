@@ -73,7 +73,7 @@ namespace lanvodor
             // Runs after the loading work, including when an exception is swallowed above.
             base.OnAppearing();
         }
-        protected async Task UpdateMyLocation(double lat, double log)
+        protected async Task UpdateMyLocation(double lat, double lon)
         {
             try
             {
@@ -82,7 +82,7 @@ namespace lanvodor
                     string _link = "-";
                     try
                     {
-                        _link = MobileConfig.AppLink + string.Format(CultureInfo.InvariantCulture, "DataManager.aspx?data=UpdateLocation&latitude={0}&longitude={1}&engID={2}", lat, log, Preferences.Get("user_no", 0));
+                        _link = MobileConfig.AppLink + string.Format(CultureInfo.InvariantCulture, "DataManager.aspx?data=UpdateLocation&latitude={0}&longitude={1}&engID={2}", lat, lon, Preferences.Get("user_no", 0));
                         await _client.GetStringAsync(_link);
                     }
                     catch (Exception em)

@@ -265,7 +265,7 @@ namespace lanvodor
         {
         }
 
-        protected async Task UpdateMyLocation(double lat, double log)
+        protected async Task UpdateMyLocation(double lat, double lon)
         {
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
             {
@@ -275,7 +275,7 @@ namespace lanvodor
                     // The user is identified by "user_no", which defaults to 0 when unset.
                     uri = MobileConfig.AppLink + string.Format(CultureInfo.InvariantCulture,
                               "DataManager.aspx?data=UpdateLocation&latitude={0}&longitude={1}&engID={2}",
-                              lat, log, Preferences.Get("user_no", 0));
+                              lat, lon, Preferences.Get("user_no", 0));
 
                     await _client.GetStringAsync(uri);
                 }

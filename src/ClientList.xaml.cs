@@ -81,13 +81,13 @@ namespace lanvodor
             // leaving the list as it was.
             try
             {
-                List<user_model> EachMember =
+                List<user_model> clients =
                 JsonConvert.DeserializeObject<List<user_model>>(Application.Current.Properties["admin_client_data"].ToString());
 
                 // The list is rebuilt from the cached JSON string, so the page can show the last
                 // download while offline; a fresh List is assigned so the FlowListView sees a new
                 // source.
-                membersList.FlowItemsSource = new List<user_model>(EachMember);
+                membersList.FlowItemsSource = new List<user_model>(clients);
             }
             catch (Exception) { }
         }

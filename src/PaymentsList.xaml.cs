@@ -91,9 +91,9 @@ namespace lanvodor
 
                 // If the cached text is the JSON literal null, DeserializeObject returns null and
                 // this constructor throws, which the catch turns into an alert.
-                var postList = new List<PaymentModel>(decodedData);
+                var payments = new List<PaymentModel>(decodedData);
 
-                paymentsList.FlowItemsSource = postList;
+                paymentsList.FlowItemsSource = payments;
             }
             catch (Exception ex)
             {

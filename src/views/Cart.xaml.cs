@@ -320,13 +320,13 @@ namespace lanvodor.views
 
         private async void cmdCurrencyIcon_Tapped(object sender, EventArgs e)
         {
-            string SelendedCurrency = await DisplayPromptAsync("Currency Setting", "Enter Currency [ USD | ZAR ]", "OK", "Close");
+            string SelectedCurrency = await DisplayPromptAsync("Currency Setting", "Enter Currency [ USD | ZAR ]", "OK", "Close");
 
-            if (SelendedCurrency != null)
+            if (SelectedCurrency != null)
             {
                 using (UserDialogs.Instance.Loading("Updating Currency...")) // dispose() to make it hide
                 {
-                    await CurrencyInitialiser(SelendedCurrency);
+                    await CurrencyInitialiser(SelectedCurrency);
                     await RefreshCart();
                     lbl_header.Text = "ORDER NO :: " + Preferences.Get("cartno", "0") + " | CUR :: " + Preferences.Get("Currency", "UGX");      
                 }

@@ -29,11 +29,11 @@ namespace lanvodor.views
             await Map.OpenAsync(new Location(latitude, longitude));
         }
 
-        public DirectoryProfile(string p_hone, string e_mail, string names, string number, string photo, string rating)
+        public DirectoryProfile(string phoneNumber, string emailAddress, string names, string number, string photo, string rating)
         {
             InitializeComponent();
-            phone = p_hone;
-            email = e_mail;
+            phone = phoneNumber;
+            email = emailAddress;
             p_names = names;
             p_number = number;
             // The displayed number is the raw number plus 1000 (e.g. "25" shows as "1025"), while
@@ -61,7 +61,7 @@ namespace lanvodor.views
             txt_profile_username.Text = names;
             txt_profile_userno.Text = number;
             txt_profile_phone.Text = phone;
-            txt_profile_email.Text = e_mail;
+            txt_profile_email.Text = emailAddress;
             img_profilepic.Source = ImageSource.FromUri(new Uri(MobileConfig.EngineerPhotoLink + img));
             img_rating.Source = ImageSource.FromUri(new Uri(MobileConfig.PhotoLink + rate + ".png"));
         }

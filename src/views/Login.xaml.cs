@@ -57,7 +57,7 @@ namespace lanvodor.views
                 }
                 else
                 {
-                    await Verificication();
+                    await Verification();
                 }
             }
         }
@@ -67,7 +67,7 @@ namespace lanvodor.views
 
         }
 
-        protected async Task Verificication()
+        protected async Task Verification()
         {
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
             {

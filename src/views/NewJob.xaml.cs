@@ -40,11 +40,11 @@ namespace lanvodor.views
             {
                 if (Connectivity.NetworkAccess == Xamarin.Essentials.NetworkAccess.Internet)
                 {
-                    string url2 = "-";
+                    string url = "-";
 
                     try
                     {
-                        url2 = MobileConfig.AppLink + string.Format("DataManager.aspx?" + "data=AddProject&proj_name={0}&proj_details={1}&start_date={2}&end_date={3}&client_id={4}&proj_category={7}&proj_location={5}&eng_ID={6}&Hash={8}",
+                        url = MobileConfig.AppLink + string.Format("DataManager.aspx?" + "data=AddProject&proj_name={0}&proj_details={1}&start_date={2}&end_date={3}&client_id={4}&proj_category={7}&proj_location={5}&eng_ID={6}&Hash={8}",
                             Uri.EscapeDataString(txt_projectTitle.Text ?? ""),
                             Uri.EscapeDataString(txtProjectDetails.Text ?? ""),
                             txtStart.Date.ToString("MM-dd-yyyy"),
@@ -55,7 +55,7 @@ namespace lanvodor.views
                             Uri.EscapeDataString(Category ?? ""),
                              1000
                            );
-                        string retMSg = await _client.GetStringAsync(url2);
+                        string retMSg = await _client.GetStringAsync(url);
 
 
                       
